@@ -1,0 +1,15 @@
+namespace UiLog
+{
+    public class UiLogHandler
+    {
+        public static event NewLogReceived newLogEvent;
+        public static void OnNewLogEvent(string mgs)
+        {
+            // With no subscriber the message is dropped and nothing is raised.
+            if (newLogEvent != null)
+            {
+                newLogEvent(mgs);
+            }
+        }
+    }
+}
