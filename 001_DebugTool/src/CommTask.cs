@@ -88,7 +88,7 @@ namespace DebugTool
 
                 // If the write throws, fs and bw are never closed, and the file stays open until
                 // finalization.
-                FileStream fs = new FileStream(dir_path + "\\" + file_name + ".raw", FileMode.OpenOrCreate);
+                FileStream fs = new FileStream(dir_path + Path.DirectorySeparatorChar + file_name + ".raw", FileMode.OpenOrCreate);
 
                 BinaryWriter bw = new BinaryWriter(fs);
                 bw.Write(by_data, 0, len);
@@ -140,7 +140,7 @@ namespace DebugTool
                 // The raw file is named with the capture time down to 1/10000 s and stored in a
                 // folder per hour, under save_datas.
                 destFileName = capTime.ToString("yyyy-MM-dd_HH-mm-ss_ffff");
-                path = "save_datas\\" + capTime.ToString("yyyy-MM-dd_HH");
+                path = "save_datas" + Path.DirectorySeparatorChar + capTime.ToString("yyyy-MM-dd_HH");
 
                 save_raw(path, destFileName, frameBody, frameBody.Length);
 
@@ -412,9 +412,10 @@ namespace DebugTool
                 {
                     t_SerialPort.ReadTimeout = 10;
                     t_SerialPort.ReadBufferSize = 2 * 1024 * 1024;//增大
-                    // A threshold of 1 raises DataReceived for every arriving byte. The 2 MiB
-                    // buffer is meant to cover large image frames between reads.
-                    t_SerialPort.ReceivedBytesThreshold = 1;
+                    // The default threshold of 1 raises DataReceived for every arriving byte
+                    // where the runtime raises it (Mono never does; CommTask_main's loop drains
+                    // the port too). The 2 MiB buffer is meant to cover large image frames
+                    // between reads.
                     //注册接收事件
                     t_SerialPort.DataReceived += new SerialDataReceivedEventHandler(CommTask_SerialDataHandler);
                                        
@@ -655,6 +656,8 @@ namespace DebugTool
                 {
                     lock (locker)
                     {
+                        // Drained here as well as in DataReceived, which some runtimes never raise.
+                        CommTaskRecvData(ref t_SerialPort, ref ser_rx_data);
                         if (ser_rx_data.Count > 0)
                         {
                             frameDatas.AddRange(ser_rx_data.ToArray());

@@ -37,14 +37,12 @@ namespace DebugTool
         }
 
         /// <summary>
-        /// Stages a key on a freshly opened config object that is never saved, so this call by
-        /// itself leaves the file unchanged.
+        /// Stages a key on the given config object; SaveAppSetting writes it to the file.
         /// </summary>
-        private static void UpdateAppSettings(string key, string value)
+        private static void UpdateAppSettings(Configuration configFile, string key, string value)
         {
             try
             {
-                var configFile = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
                 var settings = configFile.AppSettings.Settings;
                 if (settings[key] == null)
                 {
@@ -80,16 +78,12 @@ namespace DebugTool
         }
 
         /// <summary>
-        /// Opens a new config object and saves only its changes, so values staged on a different
-        /// object are not included.
+        /// Saves the changes staged on the given config object.
         /// </summary>
-        private  static void SaveAppSetting()
+        private  static void SaveAppSetting(Configuration configFile)
         {
             try
             {
-                var configFile = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
-                var settings = configFile.AppSettings.Settings;
-                
                 //设置保存到配置文件Debugtool.exe.Config中
                 configFile.Save(ConfigurationSaveMode.Modified);
                 //重新加载新的配置文件
@@ -106,12 +100,13 @@ namespace DebugTool
         /// </summary>
         public static void SetPortConfig(string name,int buad,int stopbit,int databit,int par)
         {
-          UpdateAppSettings(KEY_PORT_PORT_NAME, name);
-          UpdateAppSettings(KEY_PORT_BUAD_NAME, buad.ToString());
-          UpdateAppSettings(KEY_PORT_STOPBIT_NAME, stopbit.ToString());
-          UpdateAppSettings(KEY_PORT_DATABIT_NAME, databit.ToString());
-          UpdateAppSettings(KEY_PORT_PARI_NAME, par.ToString());
-          SaveAppSetting();
+          var configFile = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+          UpdateAppSettings(configFile, KEY_PORT_PORT_NAME, name);
+          UpdateAppSettings(configFile, KEY_PORT_BUAD_NAME, buad.ToString());
+          UpdateAppSettings(configFile, KEY_PORT_STOPBIT_NAME, stopbit.ToString());
+          UpdateAppSettings(configFile, KEY_PORT_DATABIT_NAME, databit.ToString());
+          UpdateAppSettings(configFile, KEY_PORT_PARI_NAME, par.ToString());
+          SaveAppSetting(configFile);
         }
 
         /// <summary>

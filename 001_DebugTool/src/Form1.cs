@@ -53,8 +53,24 @@ namespace DebugTool
             frmOpenFile.Filter = "所有文件|*.*";
             frmOpenFile.RestoreDirectory = true;
             frmOpenFile.FilterIndex = 1;
-            FormFileView dlg = new FormFileView();
-            dlg.ShowDialog();
+            if (frmOpenFile.ShowDialog() != DialogResult.OK)
+            {
+                return;
+            }
+            Bitmap bm = parser_log_file.get_img_byte_array(frmOpenFile.FileName);
+            if (bm == null)
+            {
+                MessageBox.Show("No image found in the file");
+                return;
+            }
+            // Shown the way FormFileView shows its preview: one window, made once and reused.
+            if (m_dlg_img_show == null)
+            {
+                m_dlg_img_show = new FormImageShown();
+            }
+            m_dlg_img_show.set_shown_info(frmOpenFile.FileName, bm);
+            m_dlg_img_show.Show();
+            m_dlg_img_show.BringToFront();
         } 
         private void Form1_Load(object sender, EventArgs e)
         {
@@ -241,7 +257,7 @@ namespace DebugTool
                 {
                     System.IO.Directory.CreateDirectory(this_path);
                 }
-                string file_name = this_path + "\\";
+                string file_name = this_path + Path.DirectorySeparatorChar;
                 file_name += now_time;
 
                 // The file is always written as BMP, whatever extension file_name carries. Save
@@ -531,7 +547,7 @@ namespace DebugTool
             {
                 eUserProtoType = CommTask.UserDefDataType.E_USER_DATA_PROTO_CROW;
             }
-            else if (itemCmd.eCmdProtoType == CmdUserProtoType.E_CMD_PROTO_NULL)
+            else if (itemCmd.eCmdProtoType == CmdUserProtoType.E_CMD_PROTO_RAW)
             {
                 eUserProtoType = CommTask.UserDefDataType.E_USER_DATA_PROTO_NO;
             }

@@ -32,7 +32,7 @@ namespace DebugTool
                     Directory.CreateDirectory(dir_path);
                 }
 
-                FileStream fs = new FileStream(dir_path + "\\" + file_name, FileMode.OpenOrCreate);
+                FileStream fs = new FileStream(dir_path + Path.DirectorySeparatorChar + file_name, FileMode.OpenOrCreate);
                 BinaryWriter bw = new BinaryWriter(fs);
 
                 bw.Write(by_data, 0, len);
@@ -57,7 +57,7 @@ namespace DebugTool
             TreeNode res;
             List<TreeNode> par_node_list = new List<TreeNode>();
             DirectoryInfo di = new DirectoryInfo(path);
-            FileInfo fi = new FileInfo(path + "\\" + filename);
+            FileInfo fi = new FileInfo(path + Path.DirectorySeparatorChar + filename);
 
             if (path == null)
             {
@@ -147,7 +147,7 @@ namespace DebugTool
         private TreeNode treeview_img_update_node_select(string path, string filename)
         {
             DirectoryInfo di = new DirectoryInfo(path);
-            FileInfo fi = new FileInfo(path + "\\" + filename);
+            FileInfo fi = new FileInfo(path + Path.DirectorySeparatorChar + filename);
 
             if (path == null)
             {
@@ -236,7 +236,7 @@ namespace DebugTool
             string file_name = outerTime.ToString("yyyy-MM-dd_HH-mm-ss_ffff");
             file_name += ".test.png"; 
 
-            string path = "save_datas\\" + outerTime.ToString("yyyy-MM-dd_HH");
+            string path = "save_datas" + Path.DirectorySeparatorChar + outerTime.ToString("yyyy-MM-dd_HH");
 
             // Writes 1280 * 720 = 921,600 zero bytes.
             save_raw(path, file_name, new byte[1280 * 720], 1280 * 720);

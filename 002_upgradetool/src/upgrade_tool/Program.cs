@@ -24,6 +24,8 @@ namespace upgrade_tool
             System.Windows.Forms.Application.EnableVisualStyles();
             System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
 
+            LogHelper.SetConfig();
+
             Application.Run(new upgrade_tool_main());
                         
 

@@ -260,8 +260,8 @@ using Crc32NET;
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "transfer data:finish");
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "transfer data:get check sum");
             dev_md5 = boot_cmd.do_cmd_md5_sum(fw_file.SRC_BYTES.Length);
-            // md5_calc returns a CRC32 digest in the base class. Both sides must use the same
-            // algorithm for md5_test to match.
+            // md5_calc returns the MD5 digest of the data, the same algorithm as the device's MD5=
+            // reply, so md5_test can match them.
             byte[] src_md5 = md5_calc(fw_file.SRC_BYTES);
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "transfer data:device check sum");
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, BitConverter.ToString(dev_md5));

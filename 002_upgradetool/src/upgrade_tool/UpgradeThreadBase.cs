@@ -9,7 +9,7 @@ namespace upgrade_tool
     /// Base for one upgrade run on one serial device: derived classes supply bootloader entry,
     /// package check and image transfer, and report the outcome only through thread_quit_event.
     /// </summary>
-    internal abstract class UpgradeThreadBase
+    internal abstract partial class UpgradeThreadBase
     {
         public enum device_mode_t
         {

@@ -352,8 +352,8 @@ namespace upgrade_tool
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "transfer data:finish");
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "transfer data:get check sum");
             dev_md5 = boot_cmd.do_cmd_md5_sum(fw_file.SRC_BYTES.Length);
-            // md5_calc is the CRC32 digest from the base class, and the device must report the
-            // same kind of digest.
+            // md5_calc is the MD5 digest from the base class, the same kind of digest as the
+            // device's MD5= reply.
             byte[] src_md5 = md5_calc(fw_file.SRC_BYTES);
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "transfer data:device check sum:");
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, BitConverter.ToString(dev_md5));

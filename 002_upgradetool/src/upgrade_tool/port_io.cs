@@ -73,7 +73,7 @@ namespace upgrade_tool
         }
         public int recv_buff_count()
         {
-            return (int)port.ReadBufferSize;
+            return port.BytesToRead;
         }
         /// <summary>
         /// Returns null when Read yields nothing; Read blocks until at least one byte arrives or

@@ -24,13 +24,6 @@ namespace upgrade_tool
     }
 
 
-    public enum upgrade_result_t
-    {
-        result_ok = 0,
-        result_error = 1,
-        result_cancel
-    };
-
 
     abstract partial class  UpgradeThreadBase
     {
@@ -70,42 +63,13 @@ namespace upgrade_tool
         public event EventHandler threadquitevent;
         public event EventHandler<pnp_dispatcher_event_agr> UpDateEvent;
 
-        public virtual bool start() {return false;}
-        public virtual bool stop() {return false;}
 
 
-        /// <summary>
-        /// Raised with a null sender. Listeners must read the result from ThreadQuitEventArgs. With
-        /// no subscribers the result is dropped.
-        /// </summary>
-        public virtual bool thread_quit(upgrade_result_t event_result) 
-        { 
-            if(threadquitevent!=null)
-            {
-                ThreadQuitEventArgs tEventArg = new ThreadQuitEventArgs(event_result);
-                threadquitevent(null, tEventArg);
-            }  
-            return true; 
-        }
-
-        protected SerialPort m_serial;
         public SerialPort util_m_serial
         {
             get { return m_serial; }
             set { m_serial = value; }
         }
-        public enum device_mode_t
-        {
-            mode_no_connect = 0,
-            mode_boot_stage_1,
-            mode_boot_stage_shell,
-            mode_boot_shell_run_image,
-            mode_app,
-            mode_unkonw
-
-        };
- 
-        protected String m_port_name;
 
         protected int trace_status=-1;
         protected String trace_info="";
@@ -119,11 +83,6 @@ namespace upgrade_tool
             return start();
         }
 
-       virtual protected byte[] md5_calc(byte[] data)
-        {
-            return  Crc32Hash(data);
-
-        }
         /// <summary>
         /// Returns the CRC32 of the bytes. The hex string built here is only printed to the
         /// console, and the returned digest comes from a second ComputeHash call over the same
@@ -146,26 +105,6 @@ namespace upgrade_tool
             return crc32.ComputeHash(bytes);
         }
 
-        /// <summary>
-        /// Byte-for-byte comparison. Arrays of different lengths never match.
-        /// </summary>
-        virtual protected  bool md5_test(byte[] file_md5, byte[] dev_md5)
-        {
-            if (file_md5.Length != dev_md5.Length)
-            {
-                return false;
-            }
-
-            for (int i = 0; i < (file_md5.Length); i++)
-            {
-                if (file_md5[i] != dev_md5[i])
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
-        protected firmware_file fw_file;
         /// <summary>
         /// Reports a change only once. The new status is remembered, so an unchanged status gives
         /// false on the next call.
@@ -194,7 +133,7 @@ namespace upgrade_tool
         /// </summary>
         public bool start(string port_name, String file_name)
         {
-            fw_file = new firmware_file(file_name);
+            fw_file = firmware_file.load_file(file_name);
             return start(port_name);
         }
 
@@ -219,16 +158,6 @@ namespace upgrade_tool
         }
 
 
-        //测试线程主体
-        protected abstract void upgrade_thread_main();
-
-        protected abstract device_mode_t upgrade_thread_enter_boot(ref SerialPort serial_port);
-        protected abstract device_mode_t boot_entry(PnPEntityInfo pnp_entry, SerialPort ser_port);
-        protected abstract bool upgrade_test_projce_code();
-        protected abstract bool upgrade_trans_file();
-
-        protected abstract void action_thread_abort(object sender, EventArgs e);
-        
         protected int last_trace_status;
     }
 }

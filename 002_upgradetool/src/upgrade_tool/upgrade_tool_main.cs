@@ -4,7 +4,6 @@ using System.IO;
 
 using System.Windows.Forms;
 using System.Management;
-using System.Management.Instrumentation;
 namespace upgrade_tool
 {
     /// <summary>
@@ -408,7 +407,7 @@ namespace upgrade_tool
 
             try
             {
-                crw_usb.wdk_usb.HIDD_VIDPID parentdevice = crw_usb.wdk_usb.USB.who_seiralport_by_portname(lComPort,null);
+                welretor_usb.wdk_usb.HIDD_VIDPID parentdevice = welretor_usb.wdk_usb.USB.who_seiralport_by_portname(lComPort,null);
                 if (string.IsNullOrEmpty(parentdevice.Name))
                 {
                     return;
