@@ -6,6 +6,7 @@
 # usage: bash stubs/start.sh debugtool|upgrade [device options]
 #   device options: --dialect generic|v133|x1500  --mode app|boot  --project CODE  --device-id ID
 #                   --image-type 0|1  --image-size WxH  --image-file FILE
+# a pkg for trying: mono stubs/DeviceStub/bin/Debug/DeviceStub.exe mkpkg <data file> <notes> <project code> <out.pkg>
 set -e
 root="$(cd "$(dirname "$0")/.." && pwd)"
 stub="$root/stubs/DeviceStub/bin/Debug/DeviceStub.exe"
