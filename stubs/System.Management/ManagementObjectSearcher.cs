@@ -110,8 +110,8 @@ namespace System.Management
     }
 
     /// <summary>
-    /// Answers "select * from Win32_PnPEntity", optionally "where &lt;property&gt; like '&lt;pattern&gt;'"
-    /// (% and _ as in WQL). Any other query throws from Get().
+    /// Answers "select * from Win32_PnPEntity", the one query the callers make. Any other query
+    /// throws from Get().
     /// </summary>
     public class ManagementObjectSearcher : IDisposable
     {
@@ -124,19 +124,9 @@ namespace System.Management
 
         public ManagementObjectCollection Get()
         {
-            Match m = Regex.Match(queryString,
-                @"^\s*select\s+\*\s+from\s+Win32_PnPEntity\s*(?:where\s+(\w+)\s+like\s+'([^']*)'\s*)?$",
-                RegexOptions.IgnoreCase);
-            if (!m.Success)
+            if (!Regex.IsMatch(queryString, @"^\s*select\s+\*\s+from\s+Win32_PnPEntity\s*$", RegexOptions.IgnoreCase))
                 throw new NotSupportedException("WMI stand-in cannot answer: " + queryString);
-            List<ManagementObject> items = PnPEntity.List();
-            if (m.Groups[1].Success)
-            {
-                Regex like = new Regex("^" + Regex.Escape(m.Groups[2].Value).Replace("%", ".*").Replace("_", ".") + "$",
-                    RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                items = items.FindAll(mo => mo[m.Groups[1].Value] != null && like.IsMatch(mo[m.Groups[1].Value].ToString()));
-            }
-            return new ManagementObjectCollection(items);
+            return new ManagementObjectCollection(PnPEntity.List());
         }
 
         public void Dispose()

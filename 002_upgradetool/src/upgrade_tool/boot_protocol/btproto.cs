@@ -838,8 +838,10 @@ namespace upgrade_tool.boot_protocol
 
             trans_state.trans_result = bool_file_trans_reslt_e.RESULT_ERR;
             trans_state.start_time = DateTime.Now;
-            FileTransProtocol.Start();//start the send progress
+            // Set before Start(): BinarySend sends on its own thread and can end before Start()
+            // returns.
             trans_state.is_transering = true;
+            FileTransProtocol.Start();//start the send progress
 
             while (trans_state.is_transering)
             {

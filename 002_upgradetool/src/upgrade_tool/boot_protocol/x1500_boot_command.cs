@@ -218,11 +218,10 @@ namespace upgrade_tool.boot_protocol
 			// success.
 			trans_state.trans_result = bool_file_trans_reslt_e.RESULT_ERR;
 			trans_state.start_time = System.DateTime.Now;
-			FileTransProtocol.Start();
-
-			// Set after Start(); an end event raised synchronously inside Start() would be ignored
-			// and the loop would never exit unless cancelled.
+			// Set before Start(): BinarySend sends on its own thread and can end before Start()
+			// returns, and its end event is only taken while the flag is set.
 			trans_state.is_transering = true;
+			FileTransProtocol.Start();
 			while (trans_state.is_transering)
 			{
 				if (b_cancel)
