@@ -11,12 +11,22 @@ namespace DebugTool
     /// </summary>
     public partial class FormRxData : Form
     {
-        public FormRxData()
+        public FormRxData() : this(true)
+        {
+        }
+
+        /// <summary>
+        /// rx_data false makes the bare pane, for FormReqData, which subscribes to its own event.
+        /// </summary>
+        protected FormRxData(bool rx_data)
         {
             InitializeComponent();
-            // Subscribed as the pane is created, so data raised after Form1_Load is shown.
-            Commlog.LogRxData += new Delegate_LogRxData(onLogRxData);
-            Commlog.LogStrAdd += new Delegate_LogStrAddr(onLogStrAdd);
+            if (rx_data)
+            {
+                // Subscribed as the pane is created, so data raised after Form1_Load is shown.
+                Commlog.LogRxData += new Delegate_LogRxData(onLogRxData);
+                Commlog.LogStrAdd += new Delegate_LogStrAddr(onLogStrAdd);
+            }
         }
 
         private void onActionLogAdd(string msg)
@@ -32,12 +42,12 @@ namespace DebugTool
             richTextRxData.ScrollToCaret();
         }
 
-        private void onLogAdd(string msg)
+        protected void onLogAdd(string msg)
         {
             Action<string> actionDelegate = new Action<string>(onActionLogAdd);
             try
             {
-                // Both events are raised on worker threads. BeginInvoke posts the text to the UI
+                // The events are raised on worker threads. BeginInvoke posts the text to the UI
                 // thread without blocking them; it throws if the window handle does not exist.
                 this.BeginInvoke(actionDelegate, msg);
             }
