@@ -41,7 +41,6 @@ namespace System.Management
     public class ManagementEventWatcher
     {
         private readonly WqlEventQuery query;
-        private ManualResetEvent stopped;
 
         public ManagementEventWatcher(WqlEventQuery query)
         {
@@ -56,12 +55,10 @@ namespace System.Management
             if (!creation && query.EventClassName != "__InstanceDeletionEvent"
                 || !Regex.IsMatch(query.Condition ?? "", @"^\s*TargetInstance\s+isa\s+'Win32_PnPEntity'\s*$", RegexOptions.IgnoreCase))
                 throw new NotSupportedException("WMI stand-in cannot watch: " + query.EventClassName + " where " + query.Condition);
-            ManualResetEvent stop = new ManualResetEvent(false);
-            stopped = stop;
             HashSet<string> known = Keys();
             Thread poller = new Thread(() =>
             {
-                while (!stop.WaitOne(query.WithinInterval))
+                while (true)
                 {
                     HashSet<string> now = Keys();
                     foreach (string key in creation ? now : known)
@@ -73,16 +70,11 @@ namespace System.Management
                             handler(this, new EventArrivedEventArgs(new ManagementBaseObject(query.EventClassName, new Dictionary<string, object>())));
                     }
                     known = now;
+                    Thread.Sleep(query.WithinInterval);
                 }
             });
             poller.IsBackground = true;
             poller.Start();
-        }
-
-        public void Stop()
-        {
-            if (stopped != null)
-                stopped.Set();
         }
 
         /// <summary>One key per entity: its name and device id.</summary>
