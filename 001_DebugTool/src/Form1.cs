@@ -114,6 +114,8 @@ namespace DebugTool
             m_dlg_file_view.FormBorderStyle = FormBorderStyle.None;
             m_dlg_file_view.TopLevel = false;
             panel_img_viewer.Controls.Add(m_dlg_file_view);
+            m_dlg_file_view.AutoSize = false;
+            m_dlg_file_view.Size = panel_img_viewer.ClientSize;
             m_dlg_file_view.Show();
 
             // The saved command list is loaded once here. Every later add, edit, delete or reorder

@@ -32,7 +32,7 @@ namespace upgrade_tool
 
 
             strText             = richTextLogLine.Text;
-            richTextLogLine.Text += msg;
+            richTextLogLine.AppendText(msg);
             if (richTextLogLine.Lines.Length > 4096)
             {
                 int i = 2048;
