@@ -7,6 +7,7 @@ using System.IO.Ports;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using DebugTool;
 using Xunit;
 
@@ -143,6 +144,16 @@ namespace Tests
 
             CommTask.add_tx_data(Encoding.ASCII.GetBytes("^_^TM00001."), 10, CommTask.UserDefDataType.E_USER_DATA_PROTO_NO);
             Assert.Equal("^_^TM00001.", Encoding.ASCII.GetString(Wait.Read(peer, 11, 5000)));
+        }
+
+        [Fact]
+        public void Open_with_new_settings_ends_the_running_worker_first()
+        {
+            new CommTask().run(line.Com, 9600, Parity.None, 8, StopBits.One);
+            // the old worker has ended, and said so, before run returns
+            Assert.True(quit.WaitOne(0));
+            quit.Reset();
+            Wait.Until(() => Req().Contains("Serial port：COM42,9600"), 5000, "reopened");
         }
 
         [Fact]
@@ -300,6 +311,53 @@ namespace Tests
             Assert.Equal("[HEX,CROW] Data:01 02|[STR, RAW] Data:^_^TM00001.|[STR,CROW] Data:SW00000", Start(LoadCmds));
             Start(SaveOne);
             Assert.Equal("[HEX, RAW] Data:0A", Start(LoadCmds));
+        }
+    }
+
+    /// <summary>The viewer on a save_datas folder of its own: hour folders a and b, one picture each.</summary>
+    public class FileViewTests : IDisposable
+    {
+        readonly string old_dir = Environment.CurrentDirectory;
+        readonly string dir = Path.Combine(Path.GetTempPath(), "tests_" + Guid.NewGuid().ToString("N"));
+
+        public FileViewTests()
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "save_datas", "a"));
+            Directory.CreateDirectory(Path.Combine(dir, "save_datas", "b"));
+            using (Bitmap bm = new Bitmap(2, 2))
+            {
+                bm.Save(Path.Combine(dir, "save_datas", "a", "x.bmp"));
+                bm.Save(Path.Combine(dir, "save_datas", "b", "old.bmp"));
+            }
+            Environment.CurrentDirectory = dir;
+        }
+
+        public void Dispose()
+        {
+            Environment.CurrentDirectory = old_dir;
+            Directory.Delete(dir, true);
+        }
+
+        static TreeNode Child(TreeNode node, string text)
+        {
+            return node.Nodes.Cast<TreeNode>().Single(n => n.Text == text);
+        }
+
+        [Fact]
+        public void Expanding_a_folder_reloads_that_folder_whatever_is_selected()
+        {
+            using (FormFileView view = new FormFileView())
+            {
+                view.Show();
+                TreeView tree = (TreeView)view.Controls.Find("treeview_image_list", true)[0];
+                tree.Nodes[0].Expand();
+                tree.SelectedNode = Child(tree.Nodes[0], "a");
+                File.Copy(Path.Combine("save_datas", "a", "x.bmp"), Path.Combine("save_datas", "b", "new.bmp"));
+
+                TreeNode b = Child(tree.Nodes[0], "b");
+                b.Expand();
+                Assert.Equal(new[] { "new.bmp", "old.bmp" }, b.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(t => t));
+            }
         }
     }
 

@@ -27,6 +27,7 @@ namespace Tests
             Assert.Equal("CN31-V1.1.5.1", info.productVer);
             Assert.Equal("CN31E-1.1.0.0", info.codesetVer);
             Assert.Equal("1.0.0.0", info.decoderVer);
+            Assert.Equal("GC031A-IR", info.cameraModel);
             Assert.Equal("", info.serialNumber);
             Assert.Equal("", info.serialNumberDef);
             Assert.Equal("25FFD4051850534D626C1845", info.deviceId);

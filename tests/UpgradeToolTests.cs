@@ -1,10 +1,16 @@
 // upgrade_tool's jobs: the pkg check and the three upgrades, with the device stand-in on dev43.
 using System;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using crown_protocol;
 using DeviceStub;
 using log4net.Appender;
+using log4net.Core;
+using log4net.Repository.Hierarchy;
 using upgrade_tool;
 using Xunit;
 
@@ -37,7 +43,7 @@ namespace Tests
         {
             byte[] pkg = Pkg.Make(data, "x1500 main", "DEMO01");
             firmware_file fw = Load(pkg);
-            Assert.StartsWith("x1500 main\0", fw.FILE_BODY.STR_notes);
+            Assert.Equal("x1500 main", fw.FILE_BODY.STR_notes);
             Assert.Equal("DEMO01", fw.FILE_BODY.PROJECT_code);
             Assert.Equal(pkg, fw.SRC_BYTES);
         }
@@ -129,6 +135,19 @@ namespace Tests
             return log.GetEvents().Any(e => e.RenderedMessage.StartsWith(text));
         }
 
+        static UpgradeThreadBase NewThread(string dialect)
+        {
+            if (dialect == "v133")
+            {
+                return new UpgradeThreadV133();
+            }
+            if (dialect == "x1500")
+            {
+                return new UpgradeThreadX1500();
+            }
+            return new UpgradeThread();
+        }
+
         [Theory]
         [InlineData("generic")]
         [InlineData("v133")]
@@ -136,24 +155,46 @@ namespace Tests
         public void Upgrade_from_app_mode_ends_ok_and_the_device_keeps_the_pkg(string dialect)
         {
             StartDevice(dialect, false, "DEMO01");
-            UpgradeThreadBase thread;
-            if (dialect == "v133")
-            {
-                thread = new UpgradeThreadV133();
-            }
-            else if (dialect == "x1500")
-            {
-                thread = new UpgradeThreadX1500();
-            }
-            else
-            {
-                thread = new UpgradeThread();
-            }
-            byte[] pkg = StartUpgrade(thread, dialect + " main", 5000);
+            byte[] pkg = StartUpgrade(NewThread(dialect), dialect + " main", 5000);
             Assert.True(quit.WaitOne(60000), "upgrade did not end");
             Assert.Equal(upgrade_result_t.result_ok, result);
             Assert.Equal(pkg, File.ReadAllBytes(kept));
             Assert.True(Logged("upgrade result::::success"));
+        }
+
+        [Theory]
+        [InlineData("generic")]
+        [InlineData("v133")]
+        [InlineData("x1500")]
+        public void Stop_right_after_start_is_kept_and_ends_as_cancel(string dialect)
+        {
+            StartDevice(dialect, false, "DEMO01");
+            UpgradeThreadBase thread = NewThread(dialect);
+            StartUpgrade(thread, dialect + " main", 5000);
+            thread.stop();
+            Assert.True(quit.WaitOne(30000), "upgrade did not end");
+            Assert.Equal(upgrade_result_t.result_cancel, result);
+            Assert.False(device.BootMode);
+            Assert.False(File.Exists(kept));
+        }
+
+        [Fact]
+        public void Warnings_and_errors_are_written_under_a_warn_threshold()
+        {
+            Logger root = ((Hierarchy)log4net.LogManager.GetRepository()).Root;
+            Level old = root.Level;
+            root.Level = Level.Warn;
+            try
+            {
+                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "info line");
+                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "error line");
+            }
+            finally
+            {
+                root.Level = old;
+            }
+            Assert.False(Logged("info line"));
+            Assert.True(Logged("error line"));
         }
 
         [Fact]
@@ -179,6 +220,62 @@ namespace Tests
             Assert.True(quit.WaitOne(10000), "upgrade did not end");
             Assert.NotEqual(upgrade_result_t.result_ok, result);
             Assert.False(File.Exists(kept));
+        }
+    }
+
+    /// <summary>
+    /// Both frame readers of crown_protocol.protocol on COM44, with the test as the device on dev44.
+    /// A length field of FF FF is followed by two more length bytes.
+    /// </summary>
+    public class CrownFrameTests : IDisposable
+    {
+        readonly Line line = new Line(44);
+        readonly SerialPort port;
+        readonly SerialPort peer;
+
+        public CrownFrameTests()
+        {
+            port = new SerialPort(line.Com, 115200);
+            port.Open();
+            peer = line.OpenPeer();
+            peer.WriteTimeout = 5000;
+        }
+
+        public void Dispose()
+        {
+            port.Close();
+            peer.Close();
+            line.Dispose();
+        }
+
+        /// <summary>Waits for the command frame, then answers ACK and the given frames.</summary>
+        void Answer(string cmd, params byte[][] frames)
+        {
+            Wait.Read(peer, cmd.Length + 6, 5000);
+            peer.Write(new byte[] { protocol_crown.PROTOCOL_CROWN_ACK }, 0, 1);
+            foreach (byte[] frame in frames)
+            {
+                peer.Write(frame, 0, frame.Length);
+            }
+        }
+
+        static byte[] LongFrame(string text)
+        {
+            byte[] payload = Encoding.ASCII.GetBytes(text.PadRight(0x1FFFF, 'A'));
+            int sum = protocol_crown.calculate_checksum(payload, payload.Length);
+            return new byte[] { 0x02, 0xFF, 0xFF, 0x01, 0x00 }.Concat(payload).Concat(new byte[] { (byte)sum, (byte)(sum >> 8), 0x03 }).ToArray();
+        }
+
+        [Fact]
+        public void Long_length_form_is_read_by_both_readers()
+        {
+            Task<bool> boot = Task.Run(() => new protocol(port).EnterBootMode());
+            Answer(protocol_cmd.str_cmd_enter_boot, LongFrame(protocol_cmd.str_cmd_enter_boot));
+            Assert.True(boot.Result);
+
+            Task<string> sn = Task.Run(() => new protocol(port).ProductSN_Read());
+            Answer(protocol_cmd.str_cmd_product_sn_read, LongFrame("SN"), protocol_crown.packet_cmd(protocol_cmd.str_cmd_product_sn_read));
+            Assert.Equal("SN".PadRight(0x1FFFF, 'A'), sn.Result);
         }
     }
 }

@@ -373,19 +373,24 @@ namespace DebugTool
             byte[] result_data;
             int data_len = n_len;
 
-            // The length field holds only 16 bits, so a payload of 65536 bytes or more gets a
-            // truncated length field and copy count. The checksum still covers all of the data.
-            result_data = new byte[data_len + 6];
+            // A payload of 0xFFFF bytes or more takes the long length form: 0xFF 0xFF, then 4
+            // length bytes.
+            int head_len = (data_len >= 0xffff) ? 7 : 3;
+            result_data = new byte[data_len + head_len + 3];
             result_data[0] = 0x02;
-            result_data[1] = (byte)(data_len & 0xff);
-            result_data[2] = (byte)(data_len >> 8 & 0xff);
-            Buffer.BlockCopy(src_data, 0, result_data, 3, data_len & 0xffff);
+            result_data[1] = (byte)((head_len == 7) ? 0xff : data_len & 0xff);
+            result_data[2] = (byte)((head_len == 7) ? 0xff : data_len >> 8 & 0xff);
+            if (head_len == 7)
+            {
+                Buffer.BlockCopy(BitConverter.GetBytes(data_len), 0, result_data, 3, 4);
+            }
+            Buffer.BlockCopy(src_data, 0, result_data, head_len, data_len);
 
             int checksum = calculate_checksum(src_data, data_len);
            
-            result_data[3 + data_len] = (byte)(checksum & 0xff);
-            result_data[4 + data_len] = (byte)(checksum >> 8 & 0xff);
-            result_data[5 + data_len] = 0x03;
+            result_data[head_len + data_len] = (byte)(checksum & 0xff);
+            result_data[head_len + 1 + data_len] = (byte)(checksum >> 8 & 0xff);
+            result_data[head_len + 2 + data_len] = 0x03;
 
             return result_data;
         }

@@ -86,15 +86,14 @@ namespace DebugTool
                     Directory.CreateDirectory(dir_path);
                 }
 
-                // If the write throws, fs and bw are never closed, and the file stays open until
-                // finalization.
-                FileStream fs = new FileStream(dir_path + Path.DirectorySeparatorChar + file_name + ".raw", FileMode.OpenOrCreate);
+                // The using block closes the file even if the write throws.
+                using (FileStream fs = new FileStream(dir_path + Path.DirectorySeparatorChar + file_name + ".raw", FileMode.OpenOrCreate))
+                {
+                    BinaryWriter bw = new BinaryWriter(fs);
+                    bw.Write(by_data, 0, len);
 
-                BinaryWriter bw = new BinaryWriter(fs);
-                bw.Write(by_data, 0, len);
-
-                bw.Close();
-                fs.Close();
+                    bw.Close();
+                }
             }
             catch
             {
@@ -261,11 +260,13 @@ namespace DebugTool
                         if (bufSend == null)
                         {
                             str = string.Format("****Packaging error\r\n");
+                            // A command that cannot be packed is dropped, not retried.
+                            Commlog.LogReqStr_Do(str);
+                            mCurrProc = null;
+                            break;
                         }
                         mCurrProc.eWaitCmd = CommProtocol.ProtolWaitCmd.E_PROTOLRXCMD_GET_IMG;
 
-                        // If packing failed, bufSend.Length throws here, and the loop's catch
-                        // swallows the exception.
                         str = string.Format("****Send [get image], bytes{0}", bufSend.Length);
                         Commlog.LogReqStr_Do(str);
                         Commlog.LogReqStr_Do(BitConverter.ToString(bufSend));
@@ -303,6 +304,9 @@ namespace DebugTool
                             if (bufSend == null)
                             {
                                 str = string.Format("****Packaging error\r\n");
+                                Commlog.LogReqStr_Do(str);
+                                mCurrProc = null;
+                                break;
                             }
 
                             // This count is logged before the frame is built. It is not
@@ -351,6 +355,7 @@ namespace DebugTool
             {
                 cmdItem temp = new cmdItem();
 
+                lock (locker)
                 if (m_req_list.Count > 0)
                 {
                     Commlog.LogReqStr_Do(string.Format("****Number of instructions:{0}", m_req_list.Count));
@@ -417,6 +422,7 @@ namespace DebugTool
                     // the port too). The 2 MiB buffer is meant to cover large image frames
                     // between reads.
                     //注册接收事件
+                    t_SerialPort.DataReceived -= new SerialDataReceivedEventHandler(CommTask_SerialDataHandler);
                     t_SerialPort.DataReceived += new SerialDataReceivedEventHandler(CommTask_SerialDataHandler);
                                        
                     t_SerialPort.Open();
@@ -444,7 +450,7 @@ namespace DebugTool
                     //缓冲区长度                  （倒数第二个是偏移量）
                     ret = t_SerialPort.Read(readBuffer, 0, count);
 
-                    datalist.AddRange(readBuffer);
+                    datalist.AddRange(readBuffer.Take(ret));
                 }
 
             }
@@ -541,9 +547,7 @@ namespace DebugTool
                                 if (ret_tmp != null)
                                 {
                                     data_list_discard.Add(ret_tmp[0]);
-                                    // A two-byte return is not put back, so its second byte is
-                                    // lost.
-                                    if (ret_tmp.Length > 2)
+                                    if (ret_tmp.Length > 1)
                                     {     //数据插入到尾部，保持数据 寻找帧头
                                         byte[] data_temp = new byte[ret_tmp.Length - 1];
                                         Buffer.BlockCopy(ret_tmp, 1, data_temp, 0, ret_tmp.Length - 1);
@@ -625,9 +629,6 @@ namespace DebugTool
             last_recv_tick_ms = GetTimeTick_MS();
             frameDatas.Clear();
             ser_rx_data.Clear();
-            // The lock object is replaced here. A DataReceived callback still holding the old
-            // object is not excluded.
-            locker = new Object();
 
             if (t_tmr_5s != null)
             {
@@ -639,7 +640,10 @@ namespace DebugTool
                                                 "5s TICK",
                                                 0,
                                                 5000);
-            m_req_list.Clear();
+            lock (locker)
+            {
+                m_req_list.Clear();
+            }
 
             Thread.Sleep(100);
             while (b_run)
@@ -703,7 +707,10 @@ namespace DebugTool
                 t_tmr_5s = null;
             }
 
-            m_req_list.Clear();
+            lock (locker)
+            {
+                m_req_list.Clear();
+            }
             mCurrProc = null;
             
 
@@ -724,11 +731,13 @@ namespace DebugTool
                 || (dataBit != t_SerialPort.DataBits)
                 || (stopBit != t_SerialPort.StopBits))
             {//串口参数有变化，重新打开
-                if (t_thread != null)
+                Thread old_thread = t_thread;
+                if (old_thread != null)
                 {
-                    // This drops only the reference. The old thread keeps running, because b_run
-                    // is still true.
-                    t_thread = null;
+                    // The old thread is stopped and waited for; it closes the port and clears
+                    // t_thread as it ends.
+                    b_run = false;
+                    old_thread.Join();
                 }
                 if (t_SerialPort.IsOpen)
                     t_SerialPort.Close();
@@ -767,7 +776,7 @@ namespace DebugTool
         }
         /// <summary>
         /// The timeout is given in seconds and stored in ms; a negative value means 5 s. The queue
-        /// is not locked against the worker thread.
+        /// is locked against the worker thread.
         /// </summary>
         public static void get_image_data(int tmrout)
         {
@@ -779,7 +788,10 @@ namespace DebugTool
                 tmrout = 5;
             }
             item.nTimeoutValue = tmrout * 1000;
-            m_req_list.Add(item);
+            lock (locker)
+            {
+                m_req_list.Add(item);
+            }
 
             Commlog.LogReqStr_Do(String.Format("Add fetch command，time out[{0}]，Number to be processed[{1}]", tmrout, m_req_list.Count));
         }
@@ -797,7 +809,10 @@ namespace DebugTool
                 tmrout = 5;
             }
             item.nTimeoutValue = tmrout * 1000;
-            m_req_list.Add(item);
+            lock (locker)
+            {
+                m_req_list.Add(item);
+            }
             if (eProtoType == UserDefDataType.E_USER_DATA_PROTO_NO)
             {
                 str = string.Format("Add custom-no protocol directive, timeout[{0}]，Number to be processed[{1}]", tmrout, m_req_list.Count);

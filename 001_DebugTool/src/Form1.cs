@@ -229,7 +229,7 @@ namespace DebugTool
                 // result is returned.
                 if (file_name == "")
                     return "";
-                using (FileStream filestream = new FileStream(file_name, FileMode.OpenOrCreate, FileAccess.Write))
+                using (FileStream filestream = new FileStream(file_name, FileMode.Create, FileAccess.Write))
                 {
                     filestream.Write(bydata, 0, bydata.Length);
                     MessageBox.Show("SUCCESS");

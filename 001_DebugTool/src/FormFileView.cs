@@ -122,9 +122,8 @@ namespace DebugTool
                 return null;
             }
 
-            // Expanding fires BeforeExpand, which reloads the children of SelectedNode from disk.
-            // SelectedNode is set first so that the reload covers this folder and picks up the new
-            // file.
+            // Expanding fires BeforeExpand, which reloads this folder's children from disk and so
+            // picks up the new file.
             if (temp.IsExpanded == false)
             {
                 treeview_image_list.SelectedNode = temp;
@@ -333,9 +332,8 @@ namespace DebugTool
         {
             TreeNode select_node;
 
-            // This rebuilds the children of the selected node, not of e.Node, and it reads them
-            // fresh from disk on every expand.
-            select_node = treeview_image_list.SelectedNode;
+            // This rebuilds the children of the expanded node, read fresh from disk on every expand.
+            select_node = e.Node;
 
             if (select_node == null)
             {
@@ -445,6 +443,7 @@ namespace DebugTool
                 // The luminance bytes are written as they are, with no header, so width and height
                 // are not stored in the .OLY file.
                 dat = bitmapHelper.ConverBitmapToOnlyY(bitm);
+                bitm.Dispose();
 
                 SaveFileDialog dlg = new SaveFileDialog();
                 dlg.Title = "保存ONLY-Y数据";

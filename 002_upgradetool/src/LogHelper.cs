@@ -39,9 +39,8 @@ public class LogHelper
     }
     public static void WriteLogWithLvl(LOG_LEVEL logLevel, String info)
     {
-        // Every severity passes this Info check, so a logger set above Info writes nothing here,
-        // warnings and errors included.
-        if (logdefault.IsInfoEnabled == false) { 
+        // Only Info is held back here; log4net checks the Warn and Error levels itself.
+        if (logLevel == LOG_LEVEL.LOG_LEVEL_INFO && logdefault.IsInfoEnabled == false) { 
         return;
         }
         switch (logLevel)

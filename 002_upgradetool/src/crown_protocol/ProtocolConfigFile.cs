@@ -186,12 +186,13 @@ namespace crown_protocol
             public void savefile(string filepath)
             {
                 // Throws when no valid data is stored.
-                FileStream fs = new FileStream(filepath, FileMode.Create);
-                BinaryWriter w = new BinaryWriter(fs);
-            
-                w.Write(byteData, 0, byteData.Length);
-                w.Close();
-                fs.Close();
+                using (FileStream fs = new FileStream(filepath, FileMode.Create))
+                {
+                    BinaryWriter w = new BinaryWriter(fs);
+
+                    w.Write(byteData, 0, byteData.Length);
+                    w.Close();
+                }
             }
             public void savefile(string basedir,string filename)
             {

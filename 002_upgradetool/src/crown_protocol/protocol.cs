@@ -143,7 +143,7 @@ namespace crown_protocol
             byte[] ext_count2 = PortReadTimeOut(2, timeout);
             n_count = head_count[0];
             n_count |= head_count[1] << 8;
-            n_count |= ext_count2[1] << 16;
+            n_count |= ext_count2[0] << 16;
             n_count |= ext_count2[1] << 24;
           }
           else
@@ -202,7 +202,7 @@ namespace crown_protocol
             byte[] ext_count2 = PortReadTimeOut(2, timeout);
             n_count = head_count[0];
             n_count |= head_count[1] << 8;
-            n_count |= ext_count2[1] << 16;
+            n_count |= ext_count2[0] << 16;
             n_count |= ext_count2[1] << 24;
           }
           else
@@ -440,7 +440,7 @@ namespace crown_protocol
       }
       
       string resp_str = Encoding.ASCII.GetString(recvData.data);
-      if (resp_str.IndexOf(protocol_cmd.str_cmd_read_default_config) == 0)
+      if (resp_str.IndexOf(cmd) == 0)
       {
         PortResponeAck(protocol_crown.PROTOCOL_CROWN_ACK);
       }

@@ -108,7 +108,7 @@ namespace crown_protocol
             }
             else if ((index = line.IndexOf("Camera: G", 0)) >= 0)
             {
-                index += "Camera: G".Length;
+                index += "Camera: ".Length;
                 pdif.cameraModel = line.Substring(index, line.Length - index);
             }
             else if ((index = line.IndexOf("Serial Number:", 0)) >= 0)

@@ -32,12 +32,12 @@ namespace upgrade_tool
         }
 
         /// <summary>
-        /// The exception is taken and then dropped, so UI-thread errors are swallowed and the
-        /// application keeps running.
+        /// The exception is logged, and the application keeps running.
         /// </summary>
         static void Application_ThreadException(object sender, System.Threading.ThreadExceptionEventArgs e)
         {          
             Exception error = e.Exception;
+            LogHelper.WriteLog("UI thread exception", error);
         }
 
         /// <summary>

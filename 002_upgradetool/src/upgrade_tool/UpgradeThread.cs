@@ -412,7 +412,8 @@ using Crc32NET;
             boot_cmd = null;
             
             dev_current_mode = upgrade_thread_enter_boot(ref m_serial);
-            // The port is closed with errors ignored, and the default result_error is reported.
+            // The port is closed with errors ignored, and result_cancel (b_quit) or the default
+            // result_error is reported.
             if (dev_current_mode != device_mode_t.mode_boot_stage_shell)
             {
                 
@@ -424,7 +425,7 @@ using Crc32NET;
                 {
                 }
 
-                this.thread_quit(upgrade_res);
+                this.thread_quit(b_quit ? upgrade_result_t.result_cancel : upgrade_res);
                 return;
 
             }
@@ -504,6 +505,10 @@ using Crc32NET;
                 {
                     Console.WriteLine("dispose excep.");
                 }
+                if (b_quit && upgrade_res != upgrade_result_t.result_ok)
+                {
+                    upgrade_res = upgrade_result_t.result_cancel;
+                }
                 if (upgrade_res == upgrade_result_t.result_ok)
                 {
                     LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "upgrade result::::success");
@@ -529,7 +534,6 @@ using Crc32NET;
         {
             try
             {
-                b_quit = false;
                 upgrade_thread_main_inter();
             }
             catch (Exception ex)

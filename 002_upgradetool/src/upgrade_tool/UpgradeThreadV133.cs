@@ -441,7 +441,7 @@ namespace upgrade_tool
              
             dev_current_mode = upgrade_thread_enter_boot(ref m_serial);
             // The shell was not reached because of the limit or b_quit. The port is closed with
-            // errors ignored, and result_error is reported.
+            // errors ignored, and result_cancel (b_quit) or result_error is reported.
             if (dev_current_mode != device_mode_t.mode_boot_stage_shell)
             {
 
@@ -453,7 +453,7 @@ namespace upgrade_tool
                 {
                 }
 
-                this.thread_quit(upgrade_res);
+                this.thread_quit(b_quit ? upgrade_result_t.result_cancel : upgrade_res);
                 return;
 
             }
@@ -463,8 +463,7 @@ namespace upgrade_tool
             int do_sta = 0;
             try
             {
-                // If b_quit is set between steps, the loop ends and the result still reported is
-                // result_error.
+                // If b_quit is set between steps, the loop ends and result_cancel is reported.
                 while (!b_quit)
                 {
                     switch (do_sta)
@@ -528,6 +527,10 @@ namespace upgrade_tool
                 {
                     Console.WriteLine("dispose excep.");
                 }
+                if (b_quit && upgrade_res != upgrade_result_t.result_ok)
+                {
+                    upgrade_res = upgrade_result_t.result_cancel;
+                }
                 if (upgrade_res == upgrade_result_t.result_ok)
                 {
                     LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "upgrade result::::success");
@@ -554,7 +557,6 @@ namespace upgrade_tool
         {
             try
             {
-                b_quit = false;
                 v133_upgrade_thread_main_inter();
             }
             catch (Exception ex)

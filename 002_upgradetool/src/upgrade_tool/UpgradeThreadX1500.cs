@@ -363,7 +363,7 @@ namespace upgrade_tool
                 catch
                 { 
                 }
-                thread_quit(test_result);
+                thread_quit(b_quit ? upgrade_result_t.result_cancel : test_result);
                 return;
             }
             else
@@ -436,6 +436,10 @@ namespace upgrade_tool
                 {
                     System.Console.WriteLine("dispose excep.");
                 }
+                if (b_quit && test_result != upgrade_result_t.result_ok)
+                {
+                    test_result = upgrade_result_t.result_cancel;
+                }
                 if (test_result == upgrade_result_t.result_ok)
                 {
                     LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "upgrade result::::success");
@@ -449,7 +453,7 @@ namespace upgrade_tool
                     LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "upgrade result::::failed");
                 }
                 // Raised from finally, so the caller is notified even after an exception.
-                // test_result stays result_error unless the transfer succeeded.
+                // test_result stays result_error unless the transfer succeeded or was stopped.
                 thread_quit(test_result);
             }
         }
@@ -457,7 +461,6 @@ namespace upgrade_tool
         {
             try
             {
-                b_quit = false;
                 x1500_upgrade_thread_main_inter();
 
             }

@@ -148,7 +148,7 @@ namespace upgrade_tool
       System.Buffer.BlockCopy(by_data, n_offset, by_tmp, 0, ( 64 ));
       by_tmp[64]=0;
       try{
-        ff_body.str_notes = System.Text.Encoding.ASCII.GetString(by_tmp);
+        ff_body.str_notes = System.Text.Encoding.ASCII.GetString(by_tmp,0,64).Replace("\0", "");
       }
       catch{
         ff_body.str_notes = "";
@@ -212,7 +212,7 @@ namespace upgrade_tool
       System.Buffer.BlockCopy(by_data, n_offset, by_tmp, 0, 16 );
       by_tmp[16] = 0;
       try {
-        ff_body.hardware_code = System.Text.Encoding.ASCII.GetString(by_tmp).Replace("\0", "");
+        ff_body.hardware_code = System.Text.Encoding.ASCII.GetString(by_tmp,0,16).Replace("\0", "");
       }
       catch{
         ff_body.hardware_code = "";
@@ -287,8 +287,8 @@ namespace upgrade_tool
         throw new Exception("file len error. file_head.Data_len + 32 > by_file_data.Length");
       }
 
+      using (HashAlgorithm md5Obj = MD5.Create())
       {
-        HashAlgorithm md5Obj = MD5.Create();
         byte[] md51 = md5Obj.ComputeHash(by_file_data,n_offset,(int)file_head.Data_len);
         Console.WriteLine("MD5: " + BitConverter.ToString(md51));
         for(int i=0;i<16;i++)
@@ -322,7 +322,7 @@ namespace upgrade_tool
       firmware_file ff_file = null;
       System.IO.FileStream fs = null;
       try{
-        fs = new System.IO.FileStream(str_file, System.IO.FileMode.Open);
+        fs = new System.IO.FileStream(str_file, System.IO.FileMode.Open, System.IO.FileAccess.Read);
         if (fs.Length > 0)
         {
           by_tmp = new byte[fs.Length];

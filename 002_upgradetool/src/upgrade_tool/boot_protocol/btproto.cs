@@ -23,7 +23,7 @@ namespace upgrade_tool.boot_protocol
         {
 
             //命令
-            string strCmd = string.Format("md5sum -d 0x01010000 -l {0:D}\r\n",len);
+            string strCmd = string.Format("md5sum -d 0x01010000 -l 0x{0:X8}\r\n",len);
             byte[] byCmmand = System.Text.Encoding.ASCII.GetBytes(strCmd); ;
 
 
