@@ -343,13 +343,18 @@ namespace Tests
             return node.Nodes.Cast<TreeNode>().Single(n => n.Text == text);
         }
 
+        static TreeView Tree(FormFileView view)
+        {
+            view.Show();
+            return (TreeView)view.Controls.Find("treeview_image_list", true)[0];
+        }
+
         [Fact]
         public void Expanding_a_folder_reloads_that_folder_whatever_is_selected()
         {
             using (FormFileView view = new FormFileView())
             {
-                view.Show();
-                TreeView tree = (TreeView)view.Controls.Find("treeview_image_list", true)[0];
+                TreeView tree = Tree(view);
                 tree.Nodes[0].Expand();
                 tree.SelectedNode = Child(tree.Nodes[0], "a");
                 File.Copy(Path.Combine("save_datas", "a", "x.bmp"), Path.Combine("save_datas", "b", "new.bmp"));
@@ -357,6 +362,24 @@ namespace Tests
                 TreeNode b = Child(tree.Nodes[0], "b");
                 b.Expand();
                 Assert.Equal(new[] { "new.bmp", "old.bmp" }, b.Nodes.Cast<TreeNode>().Select(n => n.Text).OrderBy(t => t));
+            }
+        }
+
+        [Fact]
+        public void New_pictures_in_a_new_hour_folder_are_selected_in_turn()
+        {
+            using (FormFileView view = new FormFileView())
+            {
+                TreeView tree = Tree(view);
+                string hour = Path.Combine("save_datas", "c");
+                Directory.CreateDirectory(hour);
+                foreach (string name in new[] { "y.bmp", "z.bmp" })
+                {
+                    File.Copy(Path.Combine("save_datas", "a", "x.bmp"), Path.Combine(hour, name));
+                    view.form_file_view_notiy_new_file(hour, name);
+                    Application.DoEvents();
+                    Assert.Equal(name, tree.SelectedNode.Text);
+                }
             }
         }
     }

@@ -333,7 +333,14 @@ namespace DebugTool
             TreeNode select_node;
 
             // This rebuilds the children of the expanded node, read fresh from disk on every expand.
+            // An expand that only opens the way to the selected node (setting SelectedNode expands
+            // its folders) rebuilds the selected node instead, so the node being selected stays.
             select_node = e.Node;
+            if (treeview_image_list.SelectedNode != null
+                && treeview_image_list.SelectedNode.FullPath.StartsWith(e.Node.FullPath + treeview_image_list.PathSeparator))
+            {
+                select_node = treeview_image_list.SelectedNode;
+            }
 
             if (select_node == null)
             {
