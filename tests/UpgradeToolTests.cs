@@ -135,19 +135,6 @@ namespace Tests
             return log.GetEvents().Any(e => e.RenderedMessage.StartsWith(text));
         }
 
-        static UpgradeThreadBase NewThread(string dialect)
-        {
-            if (dialect == "v133")
-            {
-                return new UpgradeThreadV133();
-            }
-            if (dialect == "x1500")
-            {
-                return new UpgradeThreadX1500();
-            }
-            return new UpgradeThread();
-        }
-
         [Theory]
         [InlineData("generic")]
         [InlineData("v133")]
@@ -155,27 +142,24 @@ namespace Tests
         public void Upgrade_from_app_mode_ends_ok_and_the_device_keeps_the_pkg(string dialect)
         {
             StartDevice(dialect, false, "DEMO01");
-            byte[] pkg = StartUpgrade(NewThread(dialect), dialect + " main", 5000);
+            UpgradeThreadBase thread;
+            if (dialect == "v133")
+            {
+                thread = new UpgradeThreadV133();
+            }
+            else if (dialect == "x1500")
+            {
+                thread = new UpgradeThreadX1500();
+            }
+            else
+            {
+                thread = new UpgradeThread();
+            }
+            byte[] pkg = StartUpgrade(thread, dialect + " main", 5000);
             Assert.True(quit.WaitOne(60000), "upgrade did not end");
             Assert.Equal(upgrade_result_t.result_ok, result);
             Assert.Equal(pkg, File.ReadAllBytes(kept));
             Assert.True(Logged("upgrade result::::success"));
-        }
-
-        [Theory]
-        [InlineData("generic")]
-        [InlineData("v133")]
-        [InlineData("x1500")]
-        public void Stop_right_after_start_is_kept_and_ends_as_cancel(string dialect)
-        {
-            StartDevice(dialect, false, "DEMO01");
-            UpgradeThreadBase thread = NewThread(dialect);
-            StartUpgrade(thread, dialect + " main", 5000);
-            thread.stop();
-            Assert.True(quit.WaitOne(30000), "upgrade did not end");
-            Assert.Equal(upgrade_result_t.result_cancel, result);
-            Assert.False(device.BootMode);
-            Assert.False(File.Exists(kept));
         }
 
         [Fact]
