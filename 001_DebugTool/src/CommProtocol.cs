@@ -378,11 +378,16 @@ namespace DebugTool
             int head_len = (data_len >= 0xffff) ? 7 : 3;
             result_data = new byte[data_len + head_len + 3];
             result_data[0] = 0x02;
-            result_data[1] = (byte)((head_len == 7) ? 0xff : data_len & 0xff);
-            result_data[2] = (byte)((head_len == 7) ? 0xff : data_len >> 8 & 0xff);
             if (head_len == 7)
             {
+                result_data[1] = 0xff;
+                result_data[2] = 0xff;
                 Buffer.BlockCopy(BitConverter.GetBytes(data_len), 0, result_data, 3, 4);
+            }
+            else
+            {
+                result_data[1] = (byte)(data_len & 0xff);
+                result_data[2] = (byte)(data_len >> 8 & 0xff);
             }
             Buffer.BlockCopy(src_data, 0, result_data, head_len, data_len);
 
