@@ -7,7 +7,7 @@ using System.IO.Ports;
 using log4net;
 
 using upgrade_tool.boot_protocol;
-using Crc32NET;
+using Force.Crc32;
 
 
 

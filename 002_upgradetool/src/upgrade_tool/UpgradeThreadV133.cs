@@ -5,7 +5,7 @@ using System.Threading;
 
 using System.IO.Ports;
 using upgrade_tool.boot_protocol;
-using Crc32NET;
+using Force.Crc32;
 using log4net;
 
 

@@ -3,7 +3,7 @@ using System;
 using System.IO.Ports;
 using Helpers;
 using upgrade_tool.boot_protocol;
-using Crc32NET;
+using Force.Crc32;
 
 namespace upgrade_tool
 {
@@ -92,7 +92,7 @@ namespace upgrade_tool
         {
 
             
-            Crc32 crc32 = new Crc32();
+            Crc32Algorithm crc32 = new Crc32Algorithm();
             String hash = String.Empty;
 
             foreach (byte b in crc32.ComputeHash(bytes))
