@@ -24,7 +24,7 @@ namespace Helpers
         /// <summary>
         /// Closes the stream and then the port; afterwards the port can be opened again.
         /// </summary>
-        public static void DisposeFiX(SerialPort port, Stream stream)
+        public static void DisposeFix(SerialPort port, Stream stream)
         {
             try
             {

@@ -6,5 +6,5 @@ namespace UiLog
     /// <summary>
     /// Callback that carries one new log line.
     /// </summary>
-    public delegate void NewLogReceived(String mgs);
+    public delegate void NewLogReceived(String msg);
 }

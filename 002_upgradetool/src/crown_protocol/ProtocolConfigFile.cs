@@ -25,13 +25,13 @@ namespace crown_protocol
               private byte[] ucVersion;
               
               //header size -- struct FIle heade
-              public byte ucHeaSize;
+              public byte ucHeadSize;
               
               //文件大小 file size
               public UInt16 usFileSize;
               
               //配置信息大小
-              public byte ucConfigSzie;
+              public byte ucConfigSize;
               
               public byte ucLrc;
               
@@ -56,7 +56,7 @@ namespace crown_protocol
         }
         
         //byte[] 转换成结构体
-        public static Object BytesToStuct(byte[] bytes, Type type)  
+        public static Object BytesToStruct(byte[] bytes, Type type)  
         {  
             //得到结构体的大小  
             int size = Marshal.SizeOf(type);  
@@ -109,7 +109,7 @@ namespace crown_protocol
             /// </summary>
             public FileHead HeadData{
                 get{
-                    return (FileHead)BytesToStuct(byteData,typeof(FileHead));
+                    return (FileHead)BytesToStruct(byteData,typeof(FileHead));
                 }
             }
             
@@ -135,7 +135,7 @@ namespace crown_protocol
             }
             
             /// <summary>
-            /// Valid when the buffer holds a whole header, ucHeaSize equals the 11-byte header
+            /// Valid when the buffer holds a whole header, ucHeadSize equals the 11-byte header
             /// size, usFileSize lies between 11 and len, and the XOR of the bytes from the header
             /// end up to usFileSize equals ucLrc. Bytes past usFileSize are kept but not checked.
             /// </summary>
@@ -144,16 +144,16 @@ namespace crown_protocol
                     return false;
                 
                 FileHead filehead;
-                filehead = (FileHead)BytesToStuct(bydata,typeof(FileHead));
+                filehead = (FileHead)BytesToStruct(bydata,typeof(FileHead));
                 
-                if(filehead.ucHeaSize != Marshal.SizeOf(typeof(FileHead)))
+                if(filehead.ucHeadSize != Marshal.SizeOf(typeof(FileHead)))
                     return false;
                 //check len
                 if(filehead.usFileSize>len || filehead.usFileSize<Marshal.SizeOf(typeof(FileHead)))
                     return false;
                 
                 //check lrc
-                if(filehead.ucLrc != LrcCheck(bydata,filehead.ucHeaSize,filehead.usFileSize-filehead.ucHeaSize))
+                if(filehead.ucLrc != LrcCheck(bydata,filehead.ucHeadSize,filehead.usFileSize-filehead.ucHeadSize))
                     return false;
                 
                 return true;

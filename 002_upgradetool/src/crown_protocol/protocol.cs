@@ -87,7 +87,7 @@ namespace crown_protocol
       }
       throw new Exception("read timeout");
     }
-    void PortResponeAck(byte ackValue)
+    void PortResponseAck(byte ackValue)
     {
       byte[] recvData = new byte[1];
       recvData[0] = ackValue;
@@ -98,7 +98,7 @@ namespace crown_protocol
     /// checksum mismatch or an unknown lead byte. data is set only for an STX frame whose checksum
     /// matches.
     /// </summary>
-    public struct ReciveDataUnpack
+    public struct ReceiveDataUnpack
     {
       /*
       type:  0 fail
@@ -115,12 +115,12 @@ namespace crown_protocol
     /// compared. Each part gets the full timeout separately, so one frame can take several times
     /// timeout.
     /// </summary>
-    ReciveDataUnpack PortReadFrameTimeout_New(int timeout)
+    ReceiveDataUnpack PortReadFrameTimeout_New(int timeout)
     {
       
-      ReciveDataUnpack reciveData;
-      reciveData.type = 0;
-      reciveData.data = null;
+      ReceiveDataUnpack receiveData;
+      receiveData.type = 0;
+      receiveData.data = null;
       
       try
       {
@@ -128,13 +128,13 @@ namespace crown_protocol
         
         if (5 == recvByte[0] || 21 == recvByte[0])
         {
-          reciveData.type = recvByte[0];
-          return reciveData;
+          receiveData.type = recvByte[0];
+          return receiveData;
         }
         else if (2 == recvByte[0])
         {
           byte[] head_count = PortReadTimeOut(2, timeout);
-          reciveData.type= 2;
+          receiveData.type= 2;
           
           int n_count;
           // A length field of 0xFFFF announces two extra length bytes.
@@ -160,8 +160,8 @@ namespace crown_protocol
           int calc_crc = 65535 & protocol_crown.calculate_checksum(data_count, data_count.Length);
           if (read_crc == calc_crc)
           {
-            reciveData.data = data_count;
-            return reciveData;
+            receiveData.data = data_count;
+            return receiveData;
           }
           else
           {
@@ -173,7 +173,7 @@ namespace crown_protocol
       {
         System.Console.WriteLine(e.ToString());
       }
-      return reciveData;
+      return receiveData;
     }
     /// <summary>
     /// Same frame format as PortReadFrameTimeout_New. Returns the ACK/NACK byte as a one-element
@@ -407,7 +407,7 @@ namespace crown_protocol
       //send_cmd
       byte[] cmd_req = protocol_crown.packet_cmd(cmd);
       port.Write(cmd_req, 0, cmd_req.Length);
-      protocol.ReciveDataUnpack recvData = PortReadFrameTimeout_New(1000);
+      protocol.ReceiveDataUnpack recvData = PortReadFrameTimeout_New(1000);
       if(recvData.type!=protocol_crown.PROTOCOL_CROWN_ACK)
       {
         return null;
@@ -421,7 +421,7 @@ namespace crown_protocol
         //recvData.type is 2
         config_bytes = new byte[recvData.data.Length];
         System.Buffer.BlockCopy(recvData.data, 0, config_bytes, 0, recvData.data.Length);
-        PortResponeAck(protocol_crown.PROTOCOL_CROWN_ACK);
+        PortResponseAck(protocol_crown.PROTOCOL_CROWN_ACK);
       }
       else//err
       {
@@ -432,7 +432,7 @@ namespace crown_protocol
       recvData = PortReadFrameTimeout_New(2000);
       if (recvData.type == protocol_crown.PROTOCOL_CROWN_STX && recvData.data != null)
       {
-        PortResponeAck(protocol_crown.PROTOCOL_CROWN_ACK);
+        PortResponseAck(protocol_crown.PROTOCOL_CROWN_ACK);
       }
       else //err
       {
@@ -442,11 +442,11 @@ namespace crown_protocol
       string resp_str = Encoding.ASCII.GetString(recvData.data);
       if (resp_str.IndexOf(cmd) == 0)
       {
-        PortResponeAck(protocol_crown.PROTOCOL_CROWN_ACK);
+        PortResponseAck(protocol_crown.PROTOCOL_CROWN_ACK);
       }
       else
       {
-        PortResponeAck(protocol_crown.PROTOCOL_CROWN_NACK);
+        PortResponseAck(protocol_crown.PROTOCOL_CROWN_NACK);
       }
       return config_bytes;
     }
@@ -469,7 +469,7 @@ namespace crown_protocol
       //send_cmd
       byte[] cmd_req = protocol_crown.packet_cmd(send_cmd_bytes,send_cmd_bytes.Length);
       port.Write(cmd_req, 0, cmd_req.Length);
-      protocol.ReciveDataUnpack recvData = PortReadFrameTimeout_New(1000);
+      protocol.ReceiveDataUnpack recvData = PortReadFrameTimeout_New(1000);
       if (recvData.type != protocol_crown.PROTOCOL_CROWN_ACK)
       {
         return false;
@@ -479,7 +479,7 @@ namespace crown_protocol
       recvData = PortReadFrameTimeout_New(4000);
       if (recvData.type == protocol_crown.PROTOCOL_CROWN_STX && recvData.data != null)
       {
-        PortResponeAck(protocol_crown.PROTOCOL_CROWN_ACK);
+        PortResponseAck(protocol_crown.PROTOCOL_CROWN_ACK);
       }
       else //err
       {
@@ -521,11 +521,11 @@ namespace crown_protocol
         string resp_str = Encoding.ASCII.GetString(cmd_req);
         if (resp_str.IndexOf(protocol_cmd.str_cmd_decode_by_cmd) == 0)
         {
-          PortResponeAck(protocol_crown.PROTOCOL_CROWN_ACK);
+          PortResponseAck(protocol_crown.PROTOCOL_CROWN_ACK);
         }
         else
         {
-          PortResponeAck(protocol_crown.PROTOCOL_CROWN_NACK);
+          PortResponseAck(protocol_crown.PROTOCOL_CROWN_NACK);
         }
       }
       else //err
@@ -536,7 +536,7 @@ namespace crown_protocol
       cmd_req = PortReadFrameTimeout(4000);
       if (cmd_req != null)
       {
-        PortResponeAck(protocol_crown.PROTOCOL_CROWN_ACK);
+        PortResponseAck(protocol_crown.PROTOCOL_CROWN_ACK);
       }
       else //err
       {

@@ -39,7 +39,7 @@ using Force.Crc32;
                 port_io boot_entry_port;
 
                 byte[] esc_vector = new byte[10]{27,27,27,27,27,27,27,27,27,27};
-                byte[] aa55_vecctor = new byte[10]{0x18,0x18,0x18,0x18,0x18,0x03,0x03,0x03,0x03,0x03};
+                byte[] jump_bytes = new byte[10]{0x18,0x18,0x18,0x18,0x18,0x03,0x03,0x03,0x03,0x03};
                 byte[] recd_buff;
 
 
@@ -47,7 +47,7 @@ using Force.Crc32;
 
                 // This vector goes out before the buffer clear, so any reply to it is thrown away
                 // and never inspected.
-                boot_entry_port.write_bytes(aa55_vecctor,0,aa55_vecctor.Length);
+                boot_entry_port.write_bytes(jump_bytes,0,jump_bytes.Length);
                 Thread.Sleep(500);
 
                 boot_entry_port.recv_buff_clear();
@@ -65,7 +65,7 @@ using Force.Crc32;
 
                 // The first recognised byte in the reply decides the state. A byte of 21 means
                 // application mode and an echoed ESC (27) means first boot stage. A reply holding
-                // neither gives mode_unkonw.
+                // neither gives mode_unknown.
                 for (int j = 0; (j < recd_buff.Length); j++)
                 {
                     if (recd_buff[j] == (byte)(21)) {
@@ -79,7 +79,7 @@ using Force.Crc32;
                     }
                 }
 
-                return device_mode_t.mode_unkonw;
+                return device_mode_t.mode_unknown;
             }
         }
 
@@ -191,7 +191,7 @@ using Force.Crc32;
                 // With no answer or an unrecognised answer, log level 127 is sent through
                 // crown_protocol before the next attempt.
                 case device_mode_t.mode_no_connect:
-                case device_mode_t.mode_unkonw:
+                case device_mode_t.mode_unknown:
                 {
                    crown_protocol.protocol tp = new crown_protocol.protocol(ser_port);
                     tp.SetLogLevel(127);
@@ -207,7 +207,7 @@ using Force.Crc32;
         /// package's code using an exact, case-sensitive CompareTo. On a mismatch the device is
         /// rebooted and false is returned, so nothing is transferred.
         /// </summary>
-        protected override bool upgrade_test_projce_code()
+        protected override bool upgrade_test_project_code()
         {
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info");
             boot_version_data dev_version = boot_cmd.do_cmd_version();
@@ -219,10 +219,10 @@ using Force.Crc32;
                 return false;
             }
 
-            LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:" + dev_version.prorject_code);
+            LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:" + dev_version.project_code);
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:" + dev_version.device_id);
 
-            if (dev_version.prorject_code.CompareTo(fw_file.FILE_BODY.PROJECT_code) == 0)
+            if (dev_version.project_code.CompareTo(fw_file.FILE_BODY.PROJECT_code) == 0)
             {
                 LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:verify success");
             }
@@ -307,7 +307,7 @@ using Force.Crc32;
 
             string port_name_new = "";
             j = 0;
-            UpgradeThreadBase.device_mode_t mode_found = UpgradeThreadBase.device_mode_t.mode_unkonw;
+            UpgradeThreadBase.device_mode_t mode_found = UpgradeThreadBase.device_mode_t.mode_unknown;
 
             while (!b_quit)
             {
@@ -403,7 +403,7 @@ using Force.Crc32;
         private void upgrade_thread_main_inter()
         {
 
-            UpgradeThreadBase.device_mode_t dev_current_mode = UpgradeThreadBase.device_mode_t.mode_unkonw;
+            UpgradeThreadBase.device_mode_t dev_current_mode = UpgradeThreadBase.device_mode_t.mode_unknown;
            
             upgrade_result_t upgrade_res =  upgrade_result_t.result_error;
             m_serial = new SerialPort();
@@ -445,7 +445,7 @@ using Force.Crc32;
                             do_sta++;
                             break;
                         case 1:
-                            if (upgrade_test_projce_code() != true)
+                            if (upgrade_test_project_code() != true)
                             {
                                 // 65535 and 65534 are terminal values and end the loop immediately
                                 // after the switch.
@@ -583,8 +583,8 @@ using Force.Crc32;
         /// </summary>
         public override bool stop()
         {
-            Action<object,EventArgs> act_task_abrut = action_thread_abort;
-            act_task_abrut.Invoke(this, null);
+            Action<object,EventArgs> abort_action = action_thread_abort;
+            abort_action.Invoke(this, null);
             return true;
         }
     }

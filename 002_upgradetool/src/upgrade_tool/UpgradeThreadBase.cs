@@ -17,7 +17,7 @@ namespace upgrade_tool
             mode_boot_stage_shell,
             mode_app,
             mode_no_connect,
-            mode_unkonw,
+            mode_unknown,
         }
         protected firmware_file fw_file;
         public firmware_file FW_file{
@@ -55,7 +55,7 @@ namespace upgrade_tool
         }
         protected void CloseSerialFix()
         {
-            Helpers.SerialFixStream.DisposeFiX(m_serial, m_SerialStream);
+            Helpers.SerialFixStream.DisposeFix(m_serial, m_SerialStream);
         }
 
         protected abstract device_mode_t boot_entry(Helpers.PnPEntityInfo pnp_entry, System.IO.Ports.SerialPort ser_port);
@@ -85,7 +85,7 @@ namespace upgrade_tool
             return true;
         }
 
-        protected abstract bool upgrade_test_projce_code();
+        protected abstract bool upgrade_test_project_code();
         protected abstract bool upgrade_trans_file();
         /// <summary>
         /// thread_quit_event is invoked without a null check, so a handler must be attached before

@@ -37,14 +37,14 @@ namespace upgrade_tool
                 port_io boot_entry_port;
 
                 byte[] esc_vector = new byte[10] { 27, 27, 27, 27, 27, 27, 27, 27, 27, 27 };
-                byte[] aa55_vecctor = new byte[10] { 0x18, 0x18, 0x18, 0x18, 0x18, 0x03, 0x03, 0x03, 0x03, 0x03 };
+                byte[] jump_bytes = new byte[10] { 0x18, 0x18, 0x18, 0x18, 0x18, 0x03, 0x03, 0x03, 0x03, 0x03 };
                 byte[] recd_buff;
 
 
                 boot_entry_port = new port_io(port);
 
                 // This reply is discarded by the buffer clear that follows the pause.
-                boot_entry_port.write_bytes(aa55_vecctor, 0, aa55_vecctor.Length);
+                boot_entry_port.write_bytes(jump_bytes, 0, jump_bytes.Length);
                 Thread.Sleep(500);
 
                 boot_entry_port.recv_buff_clear();
@@ -70,7 +70,7 @@ namespace upgrade_tool
                 }
 
                 // The first byte that matches decides the mode. 21 means application and 27 means
-                // first boot stage. With no match, mode_unkonw is returned.
+                // first boot stage. With no match, mode_unknown is returned.
                 for (int j = 0; (j < recd_buff.Length); j++)
                 {
                     if (recd_buff[j] == (byte)(21))
@@ -86,7 +86,7 @@ namespace upgrade_tool
                     }
                 }
 
-                return device_mode_t.mode_unkonw;
+                return device_mode_t.mode_unknown;
             }
         }
 
@@ -191,7 +191,7 @@ namespace upgrade_tool
                     break;
                 // When nothing is recognised, log level 127 is sent before retrying.
                 case device_mode_t.mode_no_connect:
-                case device_mode_t.mode_unkonw:
+                case device_mode_t.mode_unknown:
                     {
                         crown_protocol.protocol tp = new crown_protocol.protocol(ser_port);
                         tp.SetLogLevel(127);
@@ -211,7 +211,7 @@ namespace upgrade_tool
         {
             int j = 0;
             string port_name_new = "";
-            UpgradeThreadBase.device_mode_t mode_found = UpgradeThreadBase.device_mode_t.mode_unkonw;
+            UpgradeThreadBase.device_mode_t mode_found = UpgradeThreadBase.device_mode_t.mode_unknown;
 
             while (!b_quit)
             {
@@ -233,7 +233,7 @@ namespace upgrade_tool
                         LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, string.Format("Wait for devicec:port not connect", j));
                         if (serial_port.IsOpen == true)
                         {
-                            Helpers.SerialFixStream.DisposeFiX(serial_port, m_SerialStream);
+                            Helpers.SerialFixStream.DisposeFix(serial_port, m_SerialStream);
                         }
                         Thread.Sleep(1000);
                         continue;
@@ -301,7 +301,7 @@ namespace upgrade_tool
         /// rebooted and nothing is sent. If no version data arrives, false is returned without a
         /// reboot.
         /// </summary>
-        protected override bool upgrade_test_projce_code()
+        protected override bool upgrade_test_project_code()
         {
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:");
             boot_version_data dev_version = boot_cmd.do_cmd_version();
@@ -311,10 +311,10 @@ namespace upgrade_tool
                 return false;
             }
 
-            LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:data->" + dev_version.prorject_code);
+            LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:data->" + dev_version.project_code);
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:data->" + dev_version.device_id);
 
-            if (dev_version.prorject_code.CompareTo(fw_file.FILE_BODY.PROJECT_code) == 0)
+            if (dev_version.project_code.CompareTo(fw_file.FILE_BODY.PROJECT_code) == 0)
             {
                 LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:verify pass");
             }
@@ -429,7 +429,7 @@ namespace upgrade_tool
         private void v133_upgrade_thread_main_inter()
         {
 
-            UpgradeThreadBase.device_mode_t dev_current_mode = UpgradeThreadBase.device_mode_t.mode_unkonw;
+            UpgradeThreadBase.device_mode_t dev_current_mode = UpgradeThreadBase.device_mode_t.mode_unknown;
            
             upgrade_result_t upgrade_res =  upgrade_result_t.result_error;
       
@@ -473,7 +473,7 @@ namespace upgrade_tool
                             do_sta++;
                             break;
                         case 1:
-                            if (upgrade_test_projce_code() != true)
+                            if (upgrade_test_project_code() != true)
                             {
                                 do_sta = 65535;
                             }
@@ -605,8 +605,8 @@ namespace upgrade_tool
         /// </summary>
         public override bool stop()
         {
-            Action<object, EventArgs> act_task_abrut = action_thread_abort;
-            act_task_abrut.Invoke(this,null);
+            Action<object, EventArgs> abort_action = action_thread_abort;
+            abort_action.Invoke(this,null);
             return true;
         }
     }

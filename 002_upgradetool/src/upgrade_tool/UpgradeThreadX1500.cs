@@ -65,7 +65,7 @@ namespace upgrade_tool
                     return device_mode_t.mode_boot_stage_1;
                 }
             }
-            return device_mode_t.mode_unkonw;
+            return device_mode_t.mode_unknown;
         }
         /// <summary>
         /// Sends ten leading ESC bytes followed by the shell login text, then reads lines until
@@ -143,7 +143,7 @@ namespace upgrade_tool
                     }
                     break;
                 case device_mode_t.mode_no_connect:
-                case device_mode_t.mode_unkonw:
+                case device_mode_t.mode_unknown:
                     crown_protocol.protocol test_device = new crown_protocol.protocol(ser_port);
                     // In the no-connect and unknown cases the mode is left unchanged, so the
                     // caller retries.
@@ -162,7 +162,7 @@ namespace upgrade_tool
         {
             int fail_count = 0;
             String port_name_by_location= "";
-            device_mode_t current_device_mode = device_mode_t.mode_unkonw;
+            device_mode_t current_device_mode = device_mode_t.mode_unknown;
             while (!b_quit)
             {
                 try
@@ -182,7 +182,7 @@ namespace upgrade_tool
                         {
                             // The port is released while the device is missing, so it can be
                             // reopened under a possibly new name once the device returns.
-                            Helpers.SerialFixStream.DisposeFiX(m_serial, m_SerialStream);
+                            Helpers.SerialFixStream.DisposeFix(m_serial, m_SerialStream);
                         }
                         System.Threading.Thread.Sleep(1000);
                         continue;
@@ -228,7 +228,7 @@ namespace upgrade_tool
             }
             return current_device_mode;
         }
-        protected override bool upgrade_test_projce_code()
+        protected override bool upgrade_test_project_code()
         {
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info");
 
@@ -239,11 +239,11 @@ namespace upgrade_tool
                 return false;
             }
 
-            LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:" + device_boot_infoEx.prorject_code);
+            LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:" + device_boot_infoEx.project_code);
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:" + device_boot_infoEx.device_id);
             // Passes if the package's project code string contains the device's code. This is a
             // substring test: a short device code can match a longer package code.
-            if (fw_file.FILE_BODY.PROJECT_code.Contains(device_boot_infoEx.prorject_code))
+            if (fw_file.FILE_BODY.PROJECT_code.Contains(device_boot_infoEx.project_code))
             {
                 LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:verify success");
             }
@@ -349,7 +349,7 @@ namespace upgrade_tool
         /// </summary>
         private void x1500_upgrade_thread_main_inter()
         {
-            device_mode_t device_mode = device_mode_t.mode_unkonw;
+            device_mode_t device_mode = device_mode_t.mode_unknown;
             upgrade_result_t test_result = upgrade_result_t.result_error;
             m_serial = new System.IO.Ports.SerialPort();
             boot_cmd = null;
@@ -386,7 +386,7 @@ namespace upgrade_tool
                             thread_step++;
                             break;
                         case 1:
-                            if (!upgrade_test_projce_code())
+                            if (!upgrade_test_project_code())
                             {
                                 // 0xffff marks failure and 0xfffe marks success; both leave the
                                 // step loop.

@@ -93,7 +93,7 @@ namespace upgrade_tool
   /// big-endian uint fields, a flag byte plus 3 skipped bytes, then two 16-byte codes. The data
   /// block lies after the first 224 body bytes.
   /// </summary>
-  class firwware_file_body
+  class firmware_file_body
   {
     string str_notes;
     uint year;
@@ -124,13 +124,13 @@ namespace upgrade_tool
         return str_notes;
       }
     }
-    private firwware_file_body(){//private
+    private firmware_file_body(){//private
     }
 
-    public static firwware_file_body load_bytes(byte[] by_data,int n_offset,int n_len)
+    public static firmware_file_body load_bytes(byte[] by_data,int n_offset,int n_len)
     {
 
-      firwware_file_body ff_body = new firwware_file_body();
+      firmware_file_body ff_body = new firmware_file_body();
       uint crc_read;
       // 128 bytes, so a 64-byte field plus a terminator fits.
       byte[] by_tmp = new byte[128];
@@ -248,7 +248,7 @@ namespace upgrade_tool
   class firmware_file
   {
     firmware_file_head file_head;
-    firwware_file_body file_body;
+    firmware_file_body file_body;
     
     byte[] by_src_data;
     
@@ -265,7 +265,7 @@ namespace upgrade_tool
       }
     }
     
-    public firwware_file_body FILE_BODY
+    public firmware_file_body FILE_BODY
     {
       get{
         return file_body;
@@ -299,7 +299,7 @@ namespace upgrade_tool
       }
 
       {
-        firwware_file_body file_body = firwware_file_body.load_bytes(by_file_data,n_offset,by_file_data.Length-n_offset);
+        firmware_file_body file_body = firmware_file_body.load_bytes(by_file_data,n_offset,by_file_data.Length-n_offset);
 
         firmware_file ptf =new firmware_file();
         ptf.file_head = file_head;

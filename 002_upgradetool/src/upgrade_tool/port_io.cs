@@ -79,16 +79,16 @@ namespace upgrade_tool
         /// Returns null when Read yields nothing; Read blocks until at least one byte arrives or
         /// the port's own ReadTimeout fires.
         /// </summary>
-        public byte[] read_bytes(int ncout)
+        public byte[] read_bytes(int count)
         {
-            if (ncout > port.ReadBufferSize)
-                ncout = port.ReadBufferSize;
-            byte[] buff = new byte[ncout];
-            ncout = port.Read(buff, 0, ncout);
-            if (ncout > 0)
+            if (count > port.ReadBufferSize)
+                count = port.ReadBufferSize;
+            byte[] buff = new byte[count];
+            count = port.Read(buff, 0, count);
+            if (count > 0)
             {
-                byte[] retbuff = new byte[ncout];
-                Buffer.BlockCopy(buff, 0, retbuff, 0, ncout);
+                byte[] retbuff = new byte[count];
+                Buffer.BlockCopy(buff, 0, retbuff, 0, count);
                 return retbuff;
             }
             return null;

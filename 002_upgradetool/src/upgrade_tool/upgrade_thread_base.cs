@@ -7,7 +7,7 @@ using Force.Crc32;
 
 namespace upgrade_tool
 {
-    public class   pnp_dispatcher_event_agr:EventArgs
+    public class   pnp_dispatcher_event_args:EventArgs
     {
         public int curr_status = -1;
         public string trace_info = "";
@@ -32,7 +32,7 @@ namespace upgrade_tool
         /// time. The suffix match is case-sensitive. An empty string is returned when there is
         /// none.
         /// </summary>
-        protected String GetLatestUpgradFilename()
+        protected String GetLatestUpgradeFilename()
         {
             System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(System.Environment.CurrentDirectory);
             System.IO.FileInfo[] file =dir.GetFiles();
@@ -54,14 +54,14 @@ namespace upgrade_tool
         }
 
         private LogHelper mport_log;
-        protected LogHelper util_mport_log_gg
+        protected LogHelper util_mport_log
         {
             get { return mport_log; }
             set { mport_log = value; }
         }
 
         public event EventHandler threadquitevent;
-        public event EventHandler<pnp_dispatcher_event_agr> UpDateEvent;
+        public event EventHandler<pnp_dispatcher_event_args> UpDateEvent;
 
 
 
@@ -145,7 +145,7 @@ namespace upgrade_tool
         {
             if (UpDateEvent != null)
             {
-                pnp_dispatcher_event_agr pnpEvent = new pnp_dispatcher_event_agr();
+                pnp_dispatcher_event_args pnpEvent = new pnp_dispatcher_event_args();
                 System.Threading.Monitor.Enter(this);
                 pnpEvent.curr_status = current_trace_status;
                 pnpEvent.trace_info = current_trace_info;

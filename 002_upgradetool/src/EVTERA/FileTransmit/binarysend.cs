@@ -8,7 +8,7 @@ namespace EVTERA.FileTransmit
     /// (SendNextPacket) until Stop() or Abort(). The pause is the wait between chunks in ms, 0 for
     /// none. Received bytes are not used.
     /// </summary>
-    public class BinarySend : IFileTramsmit
+    public class BinarySend : IFileTransmit
     {
         private int pause_ms;
         private Thread send_thread;

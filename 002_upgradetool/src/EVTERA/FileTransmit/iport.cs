@@ -6,7 +6,7 @@ namespace EVTERA.FileTransmit
     /// Packet transfer engine; callers answer its events and pass every byte from the port back
     /// through ReceivedFromUart.
     /// </summary>
-    internal interface IFileTramsmit : ITransmitUart
+    internal interface IFileTransmit : ITransmitUart
     {
         event EventHandler StartSend;
         event EventHandler StartReceive;

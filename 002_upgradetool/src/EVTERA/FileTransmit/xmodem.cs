@@ -10,7 +10,7 @@ namespace EVTERA.FileTransmit
     /// only through ReceivedFromUart. Start() only arms the sender, so every event comes later,
     /// from ReceivedFromUart or from the answer timer.
     /// </summary>
-    public class XModem : IFileTramsmit
+    public class XModem : IFileTransmit
     {
         private const byte SOH = 0x01;
         private const byte STX = 0x02;

@@ -24,7 +24,7 @@ namespace upgrade_tool.boot_protocol
 
             //命令
             string strCmd = string.Format("md5sum -d 0x01010000 -l 0x{0:X8}\r\n",len);
-            byte[] byCmmand = System.Text.Encoding.ASCII.GetBytes(strCmd); ;
+            byte[] byCommand = System.Text.Encoding.ASCII.GetBytes(strCmd); ;
 
 
             // Clears stale input first, so an old reply left on the line cannot match the prompts
@@ -32,7 +32,7 @@ namespace upgrade_tool.boot_protocol
             i_port.recv_buff_clear();
 
             //发送后读接受缓存队列
-            i_port.write_bytes(byCmmand, 0, byCmmand.Length);//send data
+            i_port.write_bytes(byCommand, 0, byCommand.Length);//send data
 
             //等到一样的字符串
             while (true)
@@ -111,13 +111,13 @@ namespace upgrade_tool.boot_protocol
 
             //命令
             string strCmd = "fwload\r\n";
-            byte[] byCmmand = System.Text.Encoding.ASCII.GetBytes(strCmd); ;
+            byte[] byCommand = System.Text.Encoding.ASCII.GetBytes(strCmd); ;
             bool b_has_reply = false;
 
             i_port.recv_buff_clear();
 
             //发送后读接受缓存队列
-            i_port.write_bytes(byCmmand, 0, byCmmand.Length);//send data
+            i_port.write_bytes(byCommand, 0, byCommand.Length);//send data
 
             //等到一样的字符串
             while (!b_cancel)
@@ -176,8 +176,8 @@ namespace upgrade_tool.boot_protocol
             if (b_has_reply && (!b_cancel))
             {
                 //进行数据传输
-                bool_file_trans_reslt_e result = boot_cmd_do_transfer_file(data);
-                if (result == bool_file_trans_reslt_e.RESULT_OK)
+                boot_file_trans_result_e result = boot_cmd_do_transfer_file(data);
+                if (result == boot_file_trans_result_e.RESULT_OK)
                 {
                     return (true);
                 }
@@ -215,12 +215,12 @@ namespace upgrade_tool.boot_protocol
             //命令
             string strCmd = "go\r\n";
             string strRecv;
-            byte[] byCmmand = System.Text.Encoding.ASCII.GetBytes(strCmd);
+            byte[] byCommand = System.Text.Encoding.ASCII.GetBytes(strCmd);
 
             i_port.recv_buff_clear();
 
             //发送后读接受缓存队列
-            i_port.write_bytes(byCmmand, 0, byCmmand.Length);//send data
+            i_port.write_bytes(byCommand, 0, byCommand.Length);//send data
 
             // Waits 1 s after "go" before reading the echo. Input is not cleared again, so a later
             // echo is still matched.
@@ -255,15 +255,15 @@ namespace upgrade_tool.boot_protocol
         /// </summary>
         public bool do_cmd_reboot()
         {
-            string _cmmand = "reboot\r\n";
+            string strCmd = "reboot\r\n";
             string strRecv;
 
-            byte[] cmmand = System.Text.Encoding.ASCII.GetBytes(_cmmand);
+            byte[] byCommand = System.Text.Encoding.ASCII.GetBytes(strCmd);
 
             i_port.recv_buff_clear();
 
             //发送
-            i_port.write_bytes(cmmand, 0, cmmand.Length);//send data
+            i_port.write_bytes(byCommand, 0, byCommand.Length);//send data
 
             //等到一样的字符串
             while (true)
@@ -299,16 +299,16 @@ namespace upgrade_tool.boot_protocol
         public boot_version_data do_cmd_version()
         {
             //命令
-            string _cmmand = "version\r\n";
+            string strCmd = "version\r\n";
             string strRecv;
-            byte[] cmmand = System.Text.Encoding.ASCII.GetBytes(_cmmand);
+            byte[] byCommand = System.Text.Encoding.ASCII.GetBytes(strCmd);
             string strData01 = null;
             string strData02 = null;
 
             i_port.recv_buff_clear();
 
             //发送
-            i_port.write_bytes(cmmand, 0, cmmand.Length);//send data
+            i_port.write_bytes(byCommand, 0, byCommand.Length);//send data
 
             //等到一样的字符串
             while (true)
@@ -404,11 +404,11 @@ namespace upgrade_tool.boot_protocol
             // returned object.
             if (null != strData01)
             {
-                version_data.prorject_code = strData01;
+                version_data.project_code = strData01;
             }
             else
             {
-                version_data.prorject_code = "";
+                version_data.project_code = "";
             }
 
             if (null != strData02)
@@ -426,7 +426,7 @@ namespace upgrade_tool.boot_protocol
 
 
         private port_io i_port;
-        private EVTERA.FileTransmit.IFileTramsmit FileTransProtocol;
+        private EVTERA.FileTransmit.IFileTransmit FileTransProtocol;
         private boot_file_trans_data trans_state;
         public bool b_cancel;
         private byte[] file_data;
@@ -480,8 +480,8 @@ namespace upgrade_tool.boot_protocol
         private void FileTransProtocol_TransmitTimeOut(object sender, EventArgs e)
         {
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "transfer timeout");
-            trans_state.trans_result = bool_file_trans_reslt_e.RESULT_TIMOUT;
-            trans_state.is_transering = false;
+            trans_state.trans_result = boot_file_trans_result_e.RESULT_TIMEOUT;
+            trans_state.is_transferring = false;
         }
 
         private void FileTransProtocol_SendNextPacket(object sender, EventArgs e)
@@ -558,8 +558,8 @@ namespace upgrade_tool.boot_protocol
             Console.WriteLine(String.Format("transfer abort"));
             // An abort reported by the protocol is stored as the timeout result, and the loop
             // stops.
-            trans_state.trans_result = bool_file_trans_reslt_e.RESULT_TIMOUT;
-            trans_state.is_transering = false;
+            trans_state.trans_result = boot_file_trans_result_e.RESULT_TIMEOUT;
+            trans_state.is_transferring = false;
         }
 
         private void FileTransProtocol_EndOfTransmit(object sender, EventArgs e)
@@ -571,15 +571,15 @@ namespace upgrade_tool.boot_protocol
             // abort does not overwrite that result.
             if(b_cancel)
             {
-                trans_state.trans_result = bool_file_trans_reslt_e.RESULT_ABORT;
+                trans_state.trans_result = boot_file_trans_result_e.RESULT_ABORT;
             }
-            else if(trans_state.is_transering)
+            else if(trans_state.is_transferring)
             {
-                trans_state.trans_result = bool_file_trans_reslt_e.RESULT_OK;
-                trans_state.is_transering = false;
+                trans_state.trans_result = boot_file_trans_result_e.RESULT_OK;
+                trans_state.is_transferring = false;
             }
         }
-        private bool_file_trans_reslt_e boot_cmd_do_transfer_file(byte[] data)
+        private boot_file_trans_result_e boot_cmd_do_transfer_file(byte[] data)
         {
 
             Console.WriteLine("boot_cmd_do_transfer_file" + "\r\n");
@@ -609,17 +609,17 @@ namespace upgrade_tool.boot_protocol
 
             // The result starts as error, so the loop can only return OK after the end-of-transmit
             // handler sets it.
-            trans_state.trans_result = bool_file_trans_reslt_e.RESULT_ERR;
+            trans_state.trans_result = boot_file_trans_result_e.RESULT_ERR;
             FileTransProtocol.Start();//start the send progress
             // Set after Start() returns. If the protocol finished or failed inside Start(), those
             // handlers saw the flag still false, and setting it here would leave the loop waiting
             // until cancel.
-            trans_state.is_transering = true;
+            trans_state.is_transferring = true;
 
             // Polls every 5 ms and feeds any received bytes into the protocol, which in turn
             // raises the send, resend and end events on this thread. Only a handler or a cancel
             // ends the loop.
-            while (trans_state.is_transering)
+            while (trans_state.is_transferring)
             {
                 if (b_cancel) //user interrupt
                 {
@@ -640,7 +640,7 @@ namespace upgrade_tool.boot_protocol
                     // Gives the device 500 ms to settle after the abort before the caller
                     // continues.
                     Thread.Sleep(500);
-                    return bool_file_trans_reslt_e.RESULT_ABORT;
+                    return boot_file_trans_result_e.RESULT_ABORT;
                 }
 
                 Thread.Sleep(5);
@@ -693,7 +693,7 @@ namespace upgrade_tool.boot_protocol
     internal class v133_boot_command
     {
         private port_io i_port;
-        private EVTERA.FileTransmit.IFileTramsmit FileTransProtocol;
+        private EVTERA.FileTransmit.IFileTransmit FileTransProtocol;
         private boot_file_trans_data trans_state;
         public bool b_cancel;
         private byte[] file_data;
@@ -740,8 +740,8 @@ namespace upgrade_tool.boot_protocol
         private void FileTransProtocol_TransmitTimeOut(object sender, EventArgs e)
         {
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "transfer timeout");
-            trans_state.trans_result = bool_file_trans_reslt_e.RESULT_TIMOUT;
-            trans_state.is_transering = false;
+            trans_state.trans_result = boot_file_trans_result_e.RESULT_TIMEOUT;
+            trans_state.is_transferring = false;
         }
         private void FileTransProtocol_SendNextPacket(object sender, EventArgs e)
         {
@@ -795,8 +795,8 @@ namespace upgrade_tool.boot_protocol
         private void FileTransProtocol_AbortTransmit(object sender, EventArgs e)
         {
             Console.WriteLine(String.Format("transfer abort"));
-            trans_state.trans_result = bool_file_trans_reslt_e.RESULT_TIMOUT;
-            trans_state.is_transering = false;
+            trans_state.trans_result = boot_file_trans_result_e.RESULT_TIMEOUT;
+            trans_state.is_transferring = false;
         }
 
         private void FileTransProtocol_EndOfTransmit(object sender, EventArgs e)
@@ -805,15 +805,15 @@ namespace upgrade_tool.boot_protocol
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, String.Format("transfer finish，time use{0:D2}:{1:D2}:{2:D2}.{3:D3}", datetime.Hours, datetime.Minutes, datetime.Seconds, datetime.Milliseconds).ToString());
             if (b_cancel)
             {
-                trans_state.trans_result = bool_file_trans_reslt_e.RESULT_ABORT;
+                trans_state.trans_result = boot_file_trans_result_e.RESULT_ABORT;
             }
-            else if (trans_state.is_transering)
+            else if (trans_state.is_transferring)
             {
-                trans_state.trans_result = bool_file_trans_reslt_e.RESULT_OK;
-                trans_state.is_transering = false;
+                trans_state.trans_result = boot_file_trans_result_e.RESULT_OK;
+                trans_state.is_transferring = false;
             }
         }
-        private bool_file_trans_reslt_e boot_cmd_do_transfer_file(byte[] data)
+        private boot_file_trans_result_e boot_cmd_do_transfer_file(byte[] data)
         {
 
             Console.WriteLine("boot_cmd_do_transfer_file" + "\r\n");
@@ -836,14 +836,14 @@ namespace upgrade_tool.boot_protocol
 
             FileTransProtocol.SendToUartEvent += new EVTERA.FileTransmit.SendToUartEventHandler(FileTransProtocol_SendToUartEvent);
 
-            trans_state.trans_result = bool_file_trans_reslt_e.RESULT_ERR;
+            trans_state.trans_result = boot_file_trans_result_e.RESULT_ERR;
             trans_state.start_time = DateTime.Now;
             // Set before Start(): BinarySend sends on its own thread and can end before Start()
             // returns.
-            trans_state.is_transering = true;
+            trans_state.is_transferring = true;
             FileTransProtocol.Start();//start the send progress
 
-            while (trans_state.is_transering)
+            while (trans_state.is_transferring)
             {
                 if (b_cancel) //user interrupt
                 {
@@ -857,7 +857,7 @@ namespace upgrade_tool.boot_protocol
                         FileTransProtocol.SendToUartEvent -= new EVTERA.FileTransmit.SendToUartEventHandler(FileTransProtocol_SendToUartEvent);
                     }
                     Thread.Sleep(500);
-                    return bool_file_trans_reslt_e.RESULT_ABORT;
+                    return boot_file_trans_result_e.RESULT_ABORT;
                 }
 
                 Thread.Sleep(5);
@@ -901,13 +901,13 @@ namespace upgrade_tool.boot_protocol
             b_cancel = false;
 
             //命令
-            byte[] byCmmand = System.Text.Encoding.ASCII.GetBytes(strCmd); ;
+            byte[] byCommand = System.Text.Encoding.ASCII.GetBytes(strCmd); ;
             bool b_has_reply = false;
 
             i_port.recv_buff_clear();
 
             //发送后读接受缓存队列
-            i_port.write_bytes(byCmmand, 0, byCmmand.Length);//send data
+            i_port.write_bytes(byCommand, 0, byCommand.Length);//send data
 
             //等到一样的字符串
             while (!b_cancel)
@@ -964,10 +964,10 @@ namespace upgrade_tool.boot_protocol
             if (b_has_reply && (!b_cancel))
             {
                 //进行数据传输
-                bool_file_trans_reslt_e result = boot_cmd_do_transfer_file(data);
+                boot_file_trans_result_e result = boot_cmd_do_transfer_file(data);
                 // An empty OK branch falls through to the MD5 wait. If the start line never came,
                 // the method also goes on to wait for MD5.
-                if (result == bool_file_trans_reslt_e.RESULT_OK)
+                if (result == boot_file_trans_result_e.RESULT_OK)
                 {
                 }
                 else
@@ -1022,13 +1022,13 @@ namespace upgrade_tool.boot_protocol
             b_cancel = false;
 
             //命令
-            byte[] byCmmand = System.Text.Encoding.ASCII.GetBytes(strCmd);
+            byte[] byCommand = System.Text.Encoding.ASCII.GetBytes(strCmd);
             bool b_has_reply = false;
 
             i_port.recv_buff_clear();
 
             //发送后读接受缓存队列
-            i_port.write_bytes(byCmmand, 0, byCmmand.Length);//send data
+            i_port.write_bytes(byCommand, 0, byCommand.Length);//send data
 
             //等到一样的字符串
             while (!b_cancel)
@@ -1174,15 +1174,15 @@ namespace upgrade_tool.boot_protocol
         {
             // This boot loader uses "reset" and bare LF line endings, and the echoes matched here
             // end in "\n" only.
-            string _cmmand = "reset\n";
+            string strCmd = "reset\n";
             string strRecv;
 
-            byte[] cmmand = System.Text.Encoding.ASCII.GetBytes(_cmmand);
+            byte[] byCommand = System.Text.Encoding.ASCII.GetBytes(strCmd);
 
             i_port.recv_buff_clear();
 
             //发送
-            i_port.write_bytes(cmmand, 0, cmmand.Length);//send data
+            i_port.write_bytes(byCommand, 0, byCommand.Length);//send data
 
             //等到一样的字符串
             while (true)
@@ -1217,16 +1217,16 @@ namespace upgrade_tool.boot_protocol
         public boot_version_data do_cmd_version()
         {
             //命令
-            string _cmmand = "version\n";
+            string strCmd = "version\n";
             string strRecv;
-            byte[] cmmand = System.Text.Encoding.ASCII.GetBytes(_cmmand);
+            byte[] byCommand = System.Text.Encoding.ASCII.GetBytes(strCmd);
             string strData01 = null;
             string strData02 = null;
 
             i_port.recv_buff_clear();
 
             //发送
-            i_port.write_bytes(cmmand, 0, cmmand.Length);//send data
+            i_port.write_bytes(byCommand, 0, byCommand.Length);//send data
 
             //等到一样的字符串
             while (true)
@@ -1319,11 +1319,11 @@ namespace upgrade_tool.boot_protocol
 
             if (null != strData01)
             {
-                version_data.prorject_code = strData01;
+                version_data.project_code = strData01;
             }
             else
             {
-                version_data.prorject_code = "";
+                version_data.project_code = "";
             }
 
             if (null != strData02)

@@ -8,14 +8,14 @@ namespace upgrade_tool.boot_protocol
 {
 
     /// <summary>
-    /// Result of one packet transfer; abort reports RESULT_TIMOUT too, and RESULT_ERR stays only if
+    /// Result of one packet transfer; abort reports RESULT_TIMEOUT too, and RESULT_ERR stays only if
     /// no end or abort event arrives before the wait loop ends.
     /// </summary>
-    enum bool_file_trans_reslt_e
+    enum boot_file_trans_result_e
     {
         RESULT_OK = 0,
         RESULT_ABORT,
-        RESULT_TIMOUT,
+        RESULT_TIMEOUT,
         RESULT_ERR,
         RESULT_MAX
     };
@@ -36,8 +36,8 @@ namespace upgrade_tool.boot_protocol
 		/// Set true before the wait loop and cleared by the end, timeout or abort handlers; the
 		/// loop spins until it goes false.
 		/// </summary>
-		public bool is_transering;
-		public bool_file_trans_reslt_e trans_result;
+		public bool is_transferring;
+		public boot_file_trans_result_e trans_result;
 		public DateTime start_time;
     };
 
@@ -48,7 +48,7 @@ namespace upgrade_tool.boot_protocol
     class x1500_boot_command
     {
 		port_io i_port;
-		IFileTramsmit FileTransProtocol;
+		IFileTransmit FileTransProtocol;
 		boot_file_trans_data trans_state;
 
 		public bool b_cancel;
@@ -108,8 +108,8 @@ namespace upgrade_tool.boot_protocol
 		private void FileTransProtocol_TransmitTimeOut(object sender, EventArgs e)
 		{
 			LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "transfer timeout");
-			trans_state.trans_result = bool_file_trans_reslt_e.RESULT_TIMOUT;
-			trans_state.is_transering = false;
+			trans_state.trans_result = boot_file_trans_result_e.RESULT_TIMEOUT;
+			trans_state.is_transferring = false;
         }
 
         /// <summary>
@@ -162,8 +162,8 @@ namespace upgrade_tool.boot_protocol
 		private void FileTransProtocol_AbortTransmit(object sender, EventArgs e)
 		{
 			Console.WriteLine(string.Format("transfer abort"));
-			trans_state.trans_result = bool_file_trans_reslt_e.RESULT_TIMOUT;
-			trans_state.is_transering = false;
+			trans_state.trans_result = boot_file_trans_result_e.RESULT_TIMEOUT;
+			trans_state.is_transferring = false;
 		}
 
 
@@ -177,12 +177,12 @@ namespace upgrade_tool.boot_protocol
 			// marked running, so a late end event cannot overwrite a timeout or abort.
 			if (b_cancel)
 			{
-				trans_state.trans_result = bool_file_trans_reslt_e.RESULT_ABORT;
+				trans_state.trans_result = boot_file_trans_result_e.RESULT_ABORT;
 			}
-			else if (trans_state.is_transering)
+			else if (trans_state.is_transferring)
 			{
-				trans_state.trans_result = bool_file_trans_reslt_e.RESULT_OK;
-				trans_state.is_transering = false;
+				trans_state.trans_result = boot_file_trans_result_e.RESULT_OK;
+				trans_state.is_transferring = false;
 			}
 		}
 
@@ -190,7 +190,7 @@ namespace upgrade_tool.boot_protocol
         /// Blocks the calling thread, polling every 5 ms, until the transfer ends or b_cancel is
         /// set; packets are 4096 bytes.
         /// </summary>
-        bool_file_trans_reslt_e boot_cmd_do_transfer_file(byte[] data)
+        boot_file_trans_result_e boot_cmd_do_transfer_file(byte[] data)
         {
 			Console.WriteLine("boot_cmd_do_transfer_file\r\n");
 			FileTransProtocol = new BinarySend(0);
@@ -216,13 +216,13 @@ namespace upgrade_tool.boot_protocol
 
 			// Preset to RESULT_ERR so a loop exit without any handler result is not read as
 			// success.
-			trans_state.trans_result = bool_file_trans_reslt_e.RESULT_ERR;
+			trans_state.trans_result = boot_file_trans_result_e.RESULT_ERR;
 			trans_state.start_time = System.DateTime.Now;
 			// Set before Start(): BinarySend sends on its own thread and can end before Start()
 			// returns, and its end event is only taken while the flag is set.
-			trans_state.is_transering = true;
+			trans_state.is_transferring = true;
 			FileTransProtocol.Start();
-			while (trans_state.is_transering)
+			while (trans_state.is_transferring)
 			{
 				if (b_cancel)
 				{
@@ -245,7 +245,7 @@ namespace upgrade_tool.boot_protocol
 					// Gives the device time to notice the abort before the caller sends its next
 					// command.
 					Thread.Sleep(500);
-					return bool_file_trans_reslt_e.RESULT_ABORT;
+					return boot_file_trans_result_e.RESULT_ABORT;
 				}
 				else
 				{
@@ -335,9 +335,9 @@ namespace upgrade_tool.boot_protocol
 			// still awaited.
 			if (trans_start && (!b_cancel))
 			{
-				bool_file_trans_reslt_e trans_rslt = boot_cmd_do_transfer_file(data);
+				boot_file_trans_result_e trans_rslt = boot_cmd_do_transfer_file(data);
 
-				if (trans_rslt != bool_file_trans_reslt_e.RESULT_OK)
+				if (trans_rslt != boot_file_trans_result_e.RESULT_OK)
 				{
 					return false;
 				}
@@ -616,11 +616,11 @@ namespace upgrade_tool.boot_protocol
 			resp = new boot_version_data();
 			if (pvid != null)
 			{
-				resp.prorject_code = pvid;
+				resp.project_code = pvid;
 			}
 			else
             {
-				resp.prorject_code = "";
+				resp.project_code = "";
 			}
 
 			if (factory != null)
