@@ -220,7 +220,7 @@ namespace DebugTool
                     data[0] = 0x15;
                 }
                 t_SerialPort.Write(data, 0, 1);
-                Commlog.LogReqStr_Do(string.Format("****Reply ACK"));
+                Commlog.LogReqStr_Do("****Reply ACK");
                 
                 return true;
             }
@@ -259,7 +259,7 @@ namespace DebugTool
                         bufSend = proto.pack_frame(cmd.eCmd, null, 0);
                         if (bufSend == null)
                         {
-                            str = string.Format("****Packaging error\r\n");
+                            str = "****Packaging error\r\n";
                             // A command that cannot be packed is dropped, not retried.
                             Commlog.LogReqStr_Do(str);
                             mCurrProc = null;
@@ -303,7 +303,7 @@ namespace DebugTool
                             bufSend = proto.pack_frame(cmd.eCmd, bufSend, m_len);
                             if (bufSend == null)
                             {
-                                str = string.Format("****Packaging error\r\n");
+                                str = "****Packaging error\r\n";
                                 Commlog.LogReqStr_Do(str);
                                 mCurrProc = null;
                                 break;
@@ -327,7 +327,7 @@ namespace DebugTool
                             mCurrProc.bSended = true;
 
                             mCurrProc.eWaitCmd = CommProtocol.ProtolWaitCmd.E_PROTOLRXCMD_GET_NULL;
-                            str = string.Format("****Send [custom data], done");
+                            str = "****Send [custom data], done";
                             Commlog.LogReqStr_Do(str);
 
                             // If sending fails, mCurrProc stays unsent and is retried on every
@@ -469,7 +469,7 @@ namespace DebugTool
             byte[] by_tmrout = proto.rx_machine_timeout(3000);
             if (by_tmrout != null)
             {
-                string strLog = string.Format("Receive timeout, length="+by_tmrout.Length);
+                string strLog = "Receive timeout, length=" + by_tmrout.Length;
                 Commlog.LogRxState_Do(strLog);
                 Commlog.LogReqStr_Do(strLog);
                 if (by_tmrout.Length < 4096)

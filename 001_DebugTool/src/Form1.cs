@@ -687,7 +687,7 @@ namespace DebugTool
             }
             catch (Exception ee)
             {
-                MessageBox.Show("err\r\n" + ee.Message.ToString());
+                MessageBox.Show("err\r\n" + ee.Message);
             }
 
         }

@@ -53,7 +53,7 @@ namespace DebugTool
             }
             catch (Exception e)
             {
-                Console.WriteLine(e.Message.ToString());
+                Console.WriteLine(e.Message);
             }
         }
 

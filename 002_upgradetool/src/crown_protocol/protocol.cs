@@ -89,9 +89,9 @@ namespace crown_protocol
     }
     void PortResponseAck(byte ackValue)
     {
-      byte[] recvData = new byte[1];
-      recvData[0] = ackValue;
-      port.Write(recvData, 0, 1);
+      byte[] ackData = new byte[1];
+      ackData[0] = ackValue;
+      port.Write(ackData, 0, 1);
     }
     /// <summary>
     /// Result of one frame. type is the lead byte seen (ACK 5, NACK 21, STX 2), or 0 on timeout,
@@ -126,41 +126,41 @@ namespace crown_protocol
       {
         byte[] recvByte = PortReadTimeOut(1, timeout);
         
-        if (5 == recvByte[0] || 21 == recvByte[0])
+        if (protocol_crown.PROTOCOL_CROWN_ACK == recvByte[0] || protocol_crown.PROTOCOL_CROWN_NACK == recvByte[0])
         {
           receiveData.type = recvByte[0];
           return receiveData;
         }
-        else if (2 == recvByte[0])
+        else if (protocol_crown.PROTOCOL_CROWN_STX == recvByte[0])
         {
-          byte[] head_count = PortReadTimeOut(2, timeout);
-          receiveData.type= 2;
+          byte[] len_bytes = PortReadTimeOut(2, timeout);
+          receiveData.type= protocol_crown.PROTOCOL_CROWN_STX;
           
           int n_count;
           // A length field of 0xFFFF announces two extra length bytes.
-          if(255==head_count[0] && 255==head_count[1])
+          if(255==len_bytes[0] && 255==len_bytes[1])
           {
-            byte[] ext_count2 = PortReadTimeOut(2, timeout);
-            n_count = head_count[0];
-            n_count |= head_count[1] << 8;
-            n_count |= ext_count2[0] << 16;
-            n_count |= ext_count2[1] << 24;
+            byte[] ext_len_bytes = PortReadTimeOut(2, timeout);
+            n_count = len_bytes[0];
+            n_count |= len_bytes[1] << 8;
+            n_count |= ext_len_bytes[0] << 16;
+            n_count |= ext_len_bytes[1] << 24;
           }
           else
           {
-            n_count = head_count[0];
-            n_count |= head_count[1] << 8;
+            n_count = len_bytes[0];
+            n_count |= len_bytes[1] << 8;
           }
           
-          byte[] data_count = PortReadTimeOut(n_count, timeout);
-          byte[] crc_count = PortReadTimeOut(3, timeout);
+          byte[] payload = PortReadTimeOut(n_count, timeout);
+          byte[] crc_bytes = PortReadTimeOut(3, timeout);
           // Only the low 16 bits of the sum are compared, matching what packet_cmd sends.
-          int read_crc = crc_count[0] | (crc_count[1] << 8);
+          int read_crc = crc_bytes[0] | (crc_bytes[1] << 8);
           
-          int calc_crc = 65535 & protocol_crown.calculate_checksum(data_count, data_count.Length);
+          int calc_crc = 65535 & protocol_crown.calculate_checksum(payload, payload.Length);
           if (read_crc == calc_crc)
           {
-            receiveData.data = data_count;
+            receiveData.data = payload;
             return receiveData;
           }
           else
@@ -186,41 +186,41 @@ namespace crown_protocol
       {
         byte[] recvByte = PortReadTimeOut(1, timeout);
         
-        if (5 == recvByte[0] || 21 == recvByte[0])
+        if (protocol_crown.PROTOCOL_CROWN_ACK == recvByte[0] || protocol_crown.PROTOCOL_CROWN_NACK == recvByte[0])
         {
 
           return recvByte;
         }
-        else if (2 == recvByte[0])
+        else if (protocol_crown.PROTOCOL_CROWN_STX == recvByte[0])
         {
-          byte[] head_count = PortReadTimeOut(2, timeout);
+          byte[] len_bytes = PortReadTimeOut(2, timeout);
           
           
           int n_count;
-          if(255==head_count[0] && 255==head_count[1])
+          if(255==len_bytes[0] && 255==len_bytes[1])
           {
-            byte[] ext_count2 = PortReadTimeOut(2, timeout);
-            n_count = head_count[0];
-            n_count |= head_count[1] << 8;
-            n_count |= ext_count2[0] << 16;
-            n_count |= ext_count2[1] << 24;
+            byte[] ext_len_bytes = PortReadTimeOut(2, timeout);
+            n_count = len_bytes[0];
+            n_count |= len_bytes[1] << 8;
+            n_count |= ext_len_bytes[0] << 16;
+            n_count |= ext_len_bytes[1] << 24;
           }
           else
           {
-            n_count = head_count[0];
-            n_count |= head_count[1] << 8;
+            n_count = len_bytes[0];
+            n_count |= len_bytes[1] << 8;
           }
           
-          byte[] data_count = PortReadTimeOut(n_count, timeout);
-          byte[] crc_count = PortReadTimeOut(3, timeout);
-          int read_crc = crc_count[0] | (crc_count[1] << 8);
+          byte[] payload = PortReadTimeOut(n_count, timeout);
+          byte[] crc_bytes = PortReadTimeOut(3, timeout);
+          int read_crc = crc_bytes[0] | (crc_bytes[1] << 8);
           int calc_crc;
           
-          calc_crc = 65535 & protocol_crown.calculate_checksum(data_count, data_count.Length);
+          calc_crc = 65535 & protocol_crown.calculate_checksum(payload, payload.Length);
           
           if (read_crc == calc_crc)
           {
-            return data_count;
+            return payload;
           }
           else
           {

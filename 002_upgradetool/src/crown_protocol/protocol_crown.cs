@@ -22,7 +22,7 @@ namespace crown_protocol
       {
         chksum += buffer[i++];
       }
-      return (int)(chksum & 0xFFFF);
+      return chksum & 0xFFFF;
     }
     
     /// <summary>

@@ -28,10 +28,6 @@ namespace upgrade_tool
 
         private void onActionLogReceived(String msg)
         {
-            String strText;
-
-
-            strText             = richTextLogLine.Text;
             richTextLogLine.AppendText(msg);
             if (richTextLogLine.Lines.Length > 4096)
             {
@@ -56,7 +52,7 @@ namespace upgrade_tool
             }
             catch (Exception e)
             {
-                Console.WriteLine(e.Message.ToString());
+                Console.WriteLine(e.Message);
             }
         }        
 
@@ -82,7 +78,7 @@ namespace upgrade_tool
             }
             catch (Exception e)
             {
-                Console.WriteLine(e.Message.ToString());
+                Console.WriteLine(e.Message);
             }
         }
 

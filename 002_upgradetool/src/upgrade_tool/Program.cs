@@ -50,7 +50,7 @@ namespace upgrade_tool
                 Exception error = (Exception)e.ExceptionObject;
 
                 Console.WriteLine(@"".PadRight(53, '.'));
-                Console.WriteLine(error.Message.ToString());
+                Console.WriteLine(error.Message);
                 Console.WriteLine(error.StackTrace);
             }
 

@@ -68,12 +68,12 @@ using Force.Crc32;
                 // neither gives mode_unknown.
                 for (int j = 0; (j < recd_buff.Length); j++)
                 {
-                    if (recd_buff[j] == (byte)(21)) {
+                    if (recd_buff[j] == 21) {
                         System.Console.WriteLine("in app mode");
                         return device_mode_t.mode_app;
                     }
 
-                    if (recd_buff[j] == (byte)(27) ) {
+                    if (recd_buff[j] == 27 ) {
                         System.Console.WriteLine("in boot mode");
                         return    device_mode_t.mode_boot_stage_1;
                     }
@@ -102,7 +102,7 @@ using Force.Crc32;
                 string str_resp;
                      for (int i = 0; i < send_passwd_buff.Length; i++)
                 {
-                    send_passwd_buff[i] = (byte)(27);
+                    send_passwd_buff[i] = 27;
                 }
                 System.Buffer.BlockCopy(shell_passwd,0,send_passwd_buff,10,shell_passwd.Length);
                 boot_entry_port = new port_io(serial_port);
@@ -281,7 +281,7 @@ using Force.Crc32;
                 }
                 catch(Exception ex)
                 {
-                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "send/recv reboot cmd error:"+ex.Message.ToString());
+                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "send/recv reboot cmd error:"+ex.Message);
                     LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "please restart the deivce manually");
                 }
                 return true;
@@ -386,7 +386,7 @@ using Force.Crc32;
                     {
                         throw ex;
                     }
-                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "Wait for devicec:failed" + ex.Message.ToString());
+                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "Wait for devicec:failed" + ex.Message);
                 }
             }
             return mode_found;
@@ -490,7 +490,7 @@ using Force.Crc32;
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "upgrade failed:" + ex.Message.ToString());
+                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "upgrade failed:" + ex.Message);
              
             }
             finally

@@ -66,8 +66,7 @@ namespace upgrade_tool
         protected byte[] md5_calc(byte[] by_data)
         {
                 System.Security.Cryptography.HashAlgorithm hashAlgorithm =  System.Security.Cryptography.MD5.Create();
-                byte[] copyofdata = hashAlgorithm.ComputeHash(by_data, 0, by_data.Length);
-                return copyofdata;
+                return hashAlgorithm.ComputeHash(by_data, 0, by_data.Length);
         }
         /// <summary>
         /// Any length other than 16 on either side counts as a mismatch, so a short or empty device
@@ -135,7 +134,7 @@ namespace upgrade_tool
             {
                 // Any lookup error is logged and treated the same as "device not present yet", so
                 // the caller keeps polling.
-                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "[Wait Port connect]->Error:" + ex.Message.ToString());
+                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "[Wait Port connect]->Error:" + ex.Message);
             }
 
             return false;
@@ -185,7 +184,7 @@ namespace upgrade_tool
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, string.Format("[GET USB POS]:ERROR-->{0:G}", ex.Message.ToString()));
+                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, string.Format("[GET USB POS]:ERROR-->{0:G}", ex.Message));
             }
         }
         /// <summary>

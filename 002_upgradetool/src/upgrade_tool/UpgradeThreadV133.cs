@@ -73,13 +73,13 @@ namespace upgrade_tool
                 // first boot stage. With no match, mode_unknown is returned.
                 for (int j = 0; (j < recd_buff.Length); j++)
                 {
-                    if (recd_buff[j] == (byte)(21))
+                    if (recd_buff[j] == 21)
                     {
                         Console.WriteLine("in app mode");
                         return device_mode_t.mode_app;
                     }
 
-                    if (recd_buff[j] == (byte)(27))
+                    if (recd_buff[j] == 27)
                     {
                         Console.WriteLine("in boot mode");
                         return device_mode_t.mode_boot_stage_1;
@@ -108,7 +108,7 @@ namespace upgrade_tool
                 string str_resp;
                 for (int i = 0; i < send_passwd_buff.Length; i++)
                 {
-                    send_passwd_buff[i] = (byte)(27);
+                    send_passwd_buff[i] = 27;
                 }
                 System.Buffer.BlockCopy(shell_passwd, 0, send_passwd_buff, 10, shell_passwd.Length);
                 boot_entry_port = new port_io(serial_port);
@@ -288,7 +288,7 @@ namespace upgrade_tool
                     {
                         throw ex;
                     }
-                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "Wait for device:failed" + ex.Message.ToString());
+                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "Wait for device:failed" + ex.Message);
                 }
             }
             return mode_found;
@@ -406,7 +406,7 @@ namespace upgrade_tool
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "send/recv cmd reboot failed:" + ex.Message.ToString());
+                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "send/recv cmd reboot failed:" + ex.Message);
                     LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "please restart the deivce manually");
                 }
                 return true;
@@ -515,7 +515,7 @@ namespace upgrade_tool
 
             catch (Exception ex)
             {
-                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "upgrade failed:" + ex.Message.ToString());
+                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "upgrade failed:" + ex.Message);
             }
             finally
             {

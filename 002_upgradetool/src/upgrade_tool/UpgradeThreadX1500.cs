@@ -23,10 +23,10 @@ namespace upgrade_tool
         private device_mode_t boot_entry_test_esc(System.IO.Ports.SerialPort port)
         {
             port_io pi;
-            byte[] data = new byte[10];
-            byte[] complex_rev;
-            for (int i = 0; i < data.Length; i++)
-                data[i] = 0x1b;
+            byte[] esc_vector = new byte[10];
+            byte[] recd_buff;
+            for (int i = 0; i < esc_vector.Length; i++)
+                esc_vector[i] = 0x1b;
             byte[] jump_bytes = new byte[10];
             for (int i = 0; i < jump_bytes.Length; i++)
             {
@@ -41,24 +41,24 @@ namespace upgrade_tool
             // Clearing the buffer here discards any output caused by the jump bytes, so only the
             // answer to the ESC bytes is examined.
             pi.recv_buff_clear();
-            pi.write_bytes(data, 0, data.Length);
+            pi.write_bytes(esc_vector, 0, esc_vector.Length);
             // One byte must arrive within 100 ms, or the device counts as absent. After that, up
             // to four more bytes are read within 1000 ms and the first recognised byte decides the
             // mode.
-            complex_rev = pi.read_time_out(1, 100);
-            if (complex_rev == null)
+            recd_buff = pi.read_time_out(1, 100);
+            if (recd_buff == null)
                 return device_mode_t.mode_no_connect;
-            complex_rev = pi.read_time_out(4, 1000);
-            if (complex_rev == null)
+            recd_buff = pi.read_time_out(4, 1000);
+            if (recd_buff == null)
                 return device_mode_t.mode_no_connect;
-            for (int i = 0; i < complex_rev.Length; i++)
+            for (int i = 0; i < recd_buff.Length; i++)
             {
-                if (complex_rev[i] == 0x15)
+                if (recd_buff[i] == 0x15)
                 {
                     Console.WriteLine("in app mode");
                     return device_mode_t.mode_app;
                 }
-                else if (complex_rev[i] == 0x1b)
+                else if (recd_buff[i] == 0x1b)
                 {
 
                     Console.WriteLine("in boot mode");
@@ -77,13 +77,13 @@ namespace upgrade_tool
             port_io pi;
             byte[] rev_bytes;
             byte[] cmd_bytes = System.Text.Encoding.ASCII.GetBytes("AA5555AANNRR\r\n<BOOT_SHELL_PASSWORD>\r\n");
-            byte[] test_data = new byte[10 + cmd_bytes.Length];
-            for (int i = 0; i < test_data.Length; i++)
-                test_data[i] = 0x1b;
-            System.Buffer.BlockCopy(cmd_bytes, 0, test_data, 10, cmd_bytes.Length);
+            byte[] send_passwd_buff = new byte[10 + cmd_bytes.Length];
+            for (int i = 0; i < send_passwd_buff.Length; i++)
+                send_passwd_buff[i] = 0x1b;
+            System.Buffer.BlockCopy(cmd_bytes, 0, send_passwd_buff, 10, cmd_bytes.Length);
             pi = new port_io(serial_port);
             pi.recv_buff_clear();
-            pi.write_bytes(test_data, 0, test_data.Length);
+            pi.write_bytes(send_passwd_buff, 0, send_passwd_buff.Length);
             // The loop ends only on a matching line or a read timeout. A device that keeps sending
             // other lines keeps the loop running.
             while (true)
@@ -144,10 +144,10 @@ namespace upgrade_tool
                     break;
                 case device_mode_t.mode_no_connect:
                 case device_mode_t.mode_unknown:
-                    crown_protocol.protocol test_device = new crown_protocol.protocol(ser_port);
+                    crown_protocol.protocol crown_proto = new crown_protocol.protocol(ser_port);
                     // In the no-connect and unknown cases the mode is left unchanged, so the
                     // caller retries.
-                    test_device.SetLogLevel(0x7f);
+                    crown_proto.SetLogLevel(0x7f);
                     break;
             }
             return current_device_mode;
@@ -223,7 +223,7 @@ namespace upgrade_tool
                     // abort still ends the thread.
                     if (ex.GetType() == typeof(ThreadAbortException))
                         throw ex;
-                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "Wait for devicec:failed" + ex.Message.ToString());
+                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "Wait for devicec:failed" + ex.Message);
                 }
             }
             return current_device_mode;
@@ -232,18 +232,18 @@ namespace upgrade_tool
         {
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info");
 
-            upgrade_tool.boot_protocol.boot_version_data device_boot_infoEx = boot_cmd.do_cmd_version();
-            if (device_boot_infoEx == null)
+            upgrade_tool.boot_protocol.boot_version_data dev_version = boot_cmd.do_cmd_version();
+            if (dev_version == null)
             {
                 LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:failed");
                 return false;
             }
 
-            LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:" + device_boot_infoEx.project_code);
-            LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:" + device_boot_infoEx.device_id);
+            LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:" + dev_version.project_code);
+            LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:" + dev_version.device_id);
             // Passes if the package's project code string contains the device's code. This is a
             // substring test: a short device code can match a longer package code.
-            if (fw_file.FILE_BODY.PROJECT_code.Contains(device_boot_infoEx.project_code))
+            if (fw_file.FILE_BODY.PROJECT_code.Contains(dev_version.project_code))
             {
                 LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "read product info:verify success");
             }
@@ -330,7 +330,7 @@ namespace upgrade_tool
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "send/recv reboot cmd error:"+ex.Message.ToString());
+                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "send/recv reboot cmd error:"+ex.Message);
                     LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "please restart the deivce manually");
                 }
 
@@ -350,7 +350,7 @@ namespace upgrade_tool
         private void x1500_upgrade_thread_main_inter()
         {
             device_mode_t device_mode = device_mode_t.mode_unknown;
-            upgrade_result_t test_result = upgrade_result_t.result_error;
+            upgrade_result_t upgrade_res = upgrade_result_t.result_error;
             m_serial = new System.IO.Ports.SerialPort();
             boot_cmd = null;
             device_mode = upgrade_thread_enter_boot(ref m_serial);
@@ -363,7 +363,7 @@ namespace upgrade_tool
                 catch
                 { 
                 }
-                thread_quit(b_quit ? upgrade_result_t.result_cancel : test_result);
+                thread_quit(b_quit ? upgrade_result_t.result_cancel : upgrade_res);
                 return;
             }
             else
@@ -399,7 +399,7 @@ namespace upgrade_tool
                         case 2:
                             if (upgrade_trans_file())
                             {
-                                test_result = upgrade_result_t.result_ok;
+                                upgrade_res = upgrade_result_t.result_ok;
                                 thread_step = 0xfffe;
                             }
                             else
@@ -424,7 +424,7 @@ namespace upgrade_tool
             }
             catch (Exception Ex)
             {
-                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "upgrade failed:" + Ex.Message.ToString());
+                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "upgrade failed:" + Ex.Message);
             }
             finally
             {
@@ -436,15 +436,15 @@ namespace upgrade_tool
                 {
                     System.Console.WriteLine("dispose excep.");
                 }
-                if (b_quit && test_result != upgrade_result_t.result_ok)
+                if (b_quit && upgrade_res != upgrade_result_t.result_ok)
                 {
-                    test_result = upgrade_result_t.result_cancel;
+                    upgrade_res = upgrade_result_t.result_cancel;
                 }
-                if (test_result == upgrade_result_t.result_ok)
+                if (upgrade_res == upgrade_result_t.result_ok)
                 {
                     LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "upgrade result::::success");
                 }
-                else if (test_result == upgrade_result_t.result_cancel)
+                else if (upgrade_res == upgrade_result_t.result_cancel)
                 {
                     LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "upgrade result::::cancel");
                 }
@@ -453,8 +453,8 @@ namespace upgrade_tool
                     LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "upgrade result::::failed");
                 }
                 // Raised from finally, so the caller is notified even after an exception.
-                // test_result stays result_error unless the transfer succeeded or was stopped.
-                thread_quit(test_result);
+                // upgrade_res stays result_error unless the transfer succeeded or was stopped.
+                thread_quit(upgrade_res);
             }
         }
         protected override void upgrade_thread_main()

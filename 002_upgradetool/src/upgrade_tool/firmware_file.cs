@@ -131,7 +131,7 @@ namespace upgrade_tool
     {
 
       firmware_file_body ff_body = new firmware_file_body();
-      uint crc_read;
+      uint crc_calc;
       // 128 bytes, so a 64-byte field plus a terminator fits.
       byte[] by_tmp = new byte[128];
       int n_body_offset = n_offset + 224;
@@ -233,8 +233,8 @@ namespace upgrade_tool
       
       // The CRC32 is taken over the data bytes as stored in the file, and it must equal
       // src_data_crc.
-      crc_read = Force.Crc32.Crc32Algorithm.Compute(ff_body.enc_data);
-      if (crc_read != ff_body.src_data_crc )
+      crc_calc = Force.Crc32.Crc32Algorithm.Compute(ff_body.enc_data);
+      if (crc_calc != ff_body.src_data_crc )
       {
         throw new Exception("src data crc err.");
       }      
@@ -289,11 +289,11 @@ namespace upgrade_tool
 
       using (HashAlgorithm md5Obj = MD5.Create())
       {
-        byte[] md51 = md5Obj.ComputeHash(by_file_data,n_offset,(int)file_head.Data_len);
-        Console.WriteLine("MD5: " + BitConverter.ToString(md51));
+        byte[] md5_hash = md5Obj.ComputeHash(by_file_data,n_offset,(int)file_head.Data_len);
+        Console.WriteLine("MD5: " + BitConverter.ToString(md5_hash));
         for(int i=0;i<16;i++)
         {
-          if(file_head.MD5[i]!=md51[i])
+          if(file_head.MD5[i]!=md5_hash[i])
             throw new Exception("file md5 error.");
         }
       }
@@ -301,13 +301,13 @@ namespace upgrade_tool
       {
         firmware_file_body file_body = firmware_file_body.load_bytes(by_file_data,n_offset,by_file_data.Length-n_offset);
 
-        firmware_file ptf =new firmware_file();
-        ptf.file_head = file_head;
-        ptf.file_body = file_body;
-        ptf.by_src_data = new byte[by_file_data.Length];
-        System.Buffer.BlockCopy(by_file_data, 0, ptf.by_src_data, 0, (int)by_file_data.Length);
+        firmware_file fw_file =new firmware_file();
+        fw_file.file_head = file_head;
+        fw_file.file_body = file_body;
+        fw_file.by_src_data = new byte[by_file_data.Length];
+        System.Buffer.BlockCopy(by_file_data, 0, fw_file.by_src_data, 0, by_file_data.Length);
 
-        return ptf;
+        return fw_file;
       }
     }
 

@@ -145,7 +145,7 @@ namespace upgrade_tool
             }
             catch (Exception e)
             {
-                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "FIND PORT ERROR: " + e.Message.ToString());
+                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "FIND PORT ERROR: " + e.Message);
                 cmboxComport.Items.Clear();
                 cmboxComport.SelectedIndex = -1;
                 lRet = true;
@@ -223,22 +223,22 @@ namespace upgrade_tool
             {
                 if (FindAvailablePorts())
                 {
-                    int i = 0;
-                    i = cmboxComport.Items.Count;
+                    int port_count = 0;
+                    port_count = cmboxComport.Items.Count;
                     // A single "" entry is the empty-list placeholder, so it is logged as zero
                     // ports.
-                    if (1 == i)
+                    if (1 == port_count)
                     {
                         if (cmboxComport.Items.Contains(""))
                         {
-                            i = 0;
+                            port_count = 0;
                         }
                         else
                         {
-                            i = 1;
+                            port_count = 1;
                         }
                     }
-                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "CURR PORT NUMBER: " + i);
+                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "CURR PORT NUMBER: " + port_count);
                 }
 
 
@@ -253,8 +253,8 @@ namespace upgrade_tool
         }
         private void upgrade_tool_main_Load(object sender, EventArgs e)
         {
-            this.Text = Application.ProductName.ToString();
-            this.Text = this.Text + "-" + Application.ProductVersion.ToString();
+            this.Text = Application.ProductName;
+            this.Text = this.Text + "-" + Application.ProductVersion;
 
 
             ezUSB.AddUSBEventWatcher(onUsbDeviceEvent, onUsbDeviceEvent, new TimeSpan(0, 0, 3));
@@ -293,7 +293,7 @@ namespace upgrade_tool
             }
 
             form_log_ui.onClearLog();
-            LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, Application.ProductName.ToString() + "-" + Application.ProductVersion.ToString());
+            LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, Application.ProductName + "-" + Application.ProductVersion);
             LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, txtBoxFwFile.Text);
             if (null == file_firmware)
             {
@@ -340,16 +340,16 @@ namespace upgrade_tool
 
         private void btnLoadFile_Click(object sender, EventArgs e)
         {
-            String InitialDirectory = txtBoxFwFile.Text;
-            String TITLE;
+            String last_file_path = txtBoxFwFile.Text;
+            String initial_dir;
 
-            if ("" == InitialDirectory)
+            if ("" == last_file_path)
             {
-                TITLE = AppDomain.CurrentDomain.BaseDirectory;
+                initial_dir = AppDomain.CurrentDomain.BaseDirectory;
             }
             else
             {
-                TITLE = InitialDirectory;
+                initial_dir = last_file_path;
             }
 
 
@@ -418,7 +418,7 @@ namespace upgrade_tool
             }
             catch (Exception e1)
             {
-                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "GET PORT INFO ERROR：" + e1.Message.ToString());
+                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, "GET PORT INFO ERROR：" + e1.Message);
                 return;
             }
         }
@@ -451,20 +451,20 @@ namespace upgrade_tool
             
             if (FindAvailablePorts())
             {
-                int i = 0;
-                i = cmboxComport.Items.Count;
-                if (1 == i)
+                int port_count = 0;
+                port_count = cmboxComport.Items.Count;
+                if (1 == port_count)
                 {
                     if (cmboxComport.Items.Contains(""))
                     {
-                        i = 0;
+                        port_count = 0;
                     }
                     else
                     {
-                        i = 1;
+                        port_count = 1;
                     }
                 }
-                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "CURR PORT: " + i + "!");
+                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "CURR PORT: " + port_count + "!");
             }
             
         }

@@ -84,10 +84,10 @@ namespace upgrade_tool.boot_protocol
                     {
 
                         //Get md5sum data
-                        string byData = strStr.Substring(4, 32);
+                        string string_md5 = strStr.Substring(4, 32);
 
                         //change str to byte
-                        return (utils.hex_str_to_byte(byData, 32));
+                        return (utils.hex_str_to_byte(string_md5, 32));
 
                     }
                     catch (Exception ex)
@@ -440,7 +440,7 @@ namespace upgrade_tool.boot_protocol
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, ex.Message.ToString());
+                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, ex.Message);
                 // A write failure sets the cancel flag, and the transfer loop then aborts on its
                 // next pass.
                 b_cancel = true;
@@ -555,7 +555,7 @@ namespace upgrade_tool.boot_protocol
 
         private void FileTransProtocol_AbortTransmit(object sender, EventArgs e)
         {
-            Console.WriteLine(String.Format("transfer abort"));
+            Console.WriteLine("transfer abort");
             // An abort reported by the protocol is stored as the timeout result, and the loop
             // stops.
             trans_state.trans_result = boot_file_trans_result_e.RESULT_TIMEOUT;
@@ -564,8 +564,8 @@ namespace upgrade_tool.boot_protocol
 
         private void FileTransProtocol_EndOfTransmit(object sender, EventArgs e)
         {
-            TimeSpan datetime = DateTime.Now - trans_state.start_time;
-            LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, String.Format("transfer finish，time use:{0:D2}:{1:D2}:{2:D2}.{3:D3}", datetime.Hours, datetime.Minutes, datetime.Seconds, datetime.Milliseconds).ToString());
+            TimeSpan elapsed = DateTime.Now - trans_state.start_time;
+            LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, String.Format("transfer finish，time use:{0:D2}:{1:D2}:{2:D2}.{3:D3}", elapsed.Hours, elapsed.Minutes, elapsed.Seconds, elapsed.Milliseconds));
             // A cancel takes priority over a normal finish. A finish counts as success only while
             // a transfer is still marked as running, so an end that arrives after a timeout or
             // abort does not overwrite that result.
@@ -623,7 +623,7 @@ namespace upgrade_tool.boot_protocol
             {
                 if (b_cancel) //user interrupt
                 {
-                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, String.Format("transfer cancel"));
+                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "transfer cancel");
                     // On cancel, aborts the protocol and detaches every handler before returning,
                     // so late events cannot write to the port or change the state.
                     if (FileTransProtocol != null)
@@ -658,7 +658,7 @@ namespace upgrade_tool.boot_protocol
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, ex.Message.ToString());
+                        LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, ex.Message);
                         // A read failure is treated as a cancel, so the next pass returns the
                         // abort result.
                         b_cancel = true;
@@ -708,7 +708,7 @@ namespace upgrade_tool.boot_protocol
             }
             catch (Exception ex)
             {
-                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, ex.Message.ToString());
+                LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, ex.Message);
                 b_cancel = true;
             }
         }
@@ -794,15 +794,15 @@ namespace upgrade_tool.boot_protocol
 
         private void FileTransProtocol_AbortTransmit(object sender, EventArgs e)
         {
-            Console.WriteLine(String.Format("transfer abort"));
+            Console.WriteLine("transfer abort");
             trans_state.trans_result = boot_file_trans_result_e.RESULT_TIMEOUT;
             trans_state.is_transferring = false;
         }
 
         private void FileTransProtocol_EndOfTransmit(object sender, EventArgs e)
         {
-            TimeSpan datetime = DateTime.Now - trans_state.start_time;
-            LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, String.Format("transfer finish，time use{0:D2}:{1:D2}:{2:D2}.{3:D3}", datetime.Hours, datetime.Minutes, datetime.Seconds, datetime.Milliseconds).ToString());
+            TimeSpan elapsed = DateTime.Now - trans_state.start_time;
+            LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, String.Format("transfer finish，time use{0:D2}:{1:D2}:{2:D2}.{3:D3}", elapsed.Hours, elapsed.Minutes, elapsed.Seconds, elapsed.Milliseconds));
             if (b_cancel)
             {
                 trans_state.trans_result = boot_file_trans_result_e.RESULT_ABORT;
@@ -847,7 +847,7 @@ namespace upgrade_tool.boot_protocol
             {
                 if (b_cancel) //user interrupt
                 {
-                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, String.Format("transfer cancel"));
+                    LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "transfer cancel");
                     if (FileTransProtocol != null)
                     {
                         FileTransProtocol.Abort();

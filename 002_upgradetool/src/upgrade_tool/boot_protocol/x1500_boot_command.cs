@@ -67,7 +67,7 @@ namespace upgrade_tool.boot_protocol
 			}
 			catch (Exception ex)
 			{
-				LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, ex.Message.ToString());
+				LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_ERROR, ex.Message);
                 this.b_cancel = true;
             }
         }
@@ -161,7 +161,7 @@ namespace upgrade_tool.boot_protocol
 
 		private void FileTransProtocol_AbortTransmit(object sender, EventArgs e)
 		{
-			Console.WriteLine(string.Format("transfer abort"));
+			Console.WriteLine("transfer abort");
 			trans_state.trans_result = boot_file_trans_result_e.RESULT_TIMEOUT;
 			trans_state.is_transferring = false;
 		}
@@ -226,7 +226,7 @@ namespace upgrade_tool.boot_protocol
 			{
 				if (b_cancel)
 				{
-					LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, string.Format("transfer abort"));
+					LogHelper.WriteLogWithLvl(LogHelper.LOG_LEVEL.LOG_LEVEL_INFO, "transfer abort");
 					// Handlers are detached only on cancel; on normal completion the old protocol
 					// object keeps its subscriptions.
 					if (FileTransProtocol != null)
@@ -539,8 +539,8 @@ namespace upgrade_tool.boot_protocol
 			byte[] send_data, recv_data;
 			boot_version_data resp = null;
 		
-			string pvid = null;
-			string factory = null;
+			string project_code = null;
+			string device_id = null;
 
 
 			//	version cmd
@@ -576,30 +576,30 @@ namespace upgrade_tool.boot_protocol
 				{
 					// Prefix and trailing "\r" are cut; a line without "\r" is kept whole.
 					str_reply = str_reply.Substring("Data01:".Length, str_reply.Length - "Data01:".Length);
-					int loc_start = str_reply.IndexOf("\r");
+					int loc_end = str_reply.IndexOf("\r");
 
-                    if (loc_start >= 0)
+                    if (loc_end >= 0)
 					{
-						pvid = str_reply.Substring(0, loc_start);
+						project_code = str_reply.Substring(0, loc_end);
 					}
 					else
 					{
-						pvid = str_reply.Substring(0, str_reply.Length);
+						project_code = str_reply.Substring(0, str_reply.Length);
 					}
 				}
 
 				if (str_reply.StartsWith("Data02:"))
 				{
 					str_reply = str_reply.Substring("Data02:".Length, str_reply.Length - "Data02:".Length);
-					int loc_start = str_reply.IndexOf("\r");
+					int loc_end = str_reply.IndexOf("\r");
 
-					if (loc_start >= 0)
+					if (loc_end >= 0)
 					{
-						factory = str_reply.Substring(0, loc_start);
+						device_id = str_reply.Substring(0, loc_end);
 					}
 					else
 					{
-						factory = str_reply.Substring(0, str_reply.Length);
+						device_id = str_reply.Substring(0, str_reply.Length);
 					}
 				}
 
@@ -609,23 +609,23 @@ namespace upgrade_tool.boot_protocol
 				}
 			}
 
-			if (pvid == null && factory == null)
+			if (project_code == null && device_id == null)
 			{
 				return null;
 			}
 			resp = new boot_version_data();
-			if (pvid != null)
+			if (project_code != null)
 			{
-				resp.project_code = pvid;
+				resp.project_code = project_code;
 			}
 			else
             {
 				resp.project_code = "";
 			}
 
-			if (factory != null)
+			if (device_id != null)
 			{
-				resp.device_id = factory;
+				resp.device_id = device_id;
 			}else
 			{
 				resp.device_id = "";
