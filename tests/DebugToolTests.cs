@@ -376,7 +376,7 @@ namespace Tests
                 foreach (string name in new[] { "y.bmp", "z.bmp" })
                 {
                     File.Copy(Path.Combine("save_datas", "a", "x.bmp"), Path.Combine(hour, name));
-                    view.form_file_view_notiy_new_file(hour, name);
+                    view.form_file_view_notify_new_file(hour, name);
                     Application.DoEvents();
                     Assert.Equal(name, tree.SelectedNode.Text);
                 }
@@ -405,7 +405,7 @@ namespace Tests
             bm.SetPixel(0, 0, Color.FromArgb(255, 255, 255));
             bm.SetPixel(1, 0, Color.FromArgb(255, 0, 0));
             bm.SetPixel(2, 0, Color.FromArgb(10, 200, 30));
-            Assert.Equal(new byte[] { 255, 76, 123 }, bitmapHelper.ConverBitmapToOnlyY(bm));
+            Assert.Equal(new byte[] { 255, 76, 123 }, bitmapHelper.ConvertBitmapToOnlyY(bm));
         }
 
         [Fact]

@@ -60,14 +60,14 @@ namespace DebugTool
             int sum = 0;
             int pnt = 0;
             while (count-- > 0)
-                sum += (byte)buffer[pnt++];
-            return ((int)sum & 0xFFFF);
+                sum += buffer[pnt++];
+            return (sum & 0xFFFF);
         }
   
         private long get_tick_ms()
         {
             // DateTime ticks are 100 ns each, so dividing by 10000 gives milliseconds.
-            return DateTime.UtcNow.Ticks / 10000;
+            return DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond;
         }
 
         /****************************************************

@@ -65,7 +65,7 @@ namespace DebugTool
         }
         private static long GetTimeTick_MS()
         {   
-            return DateTime.UtcNow.Ticks / 10000;
+            return DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond;
         }
 
         /// <summary>
@@ -194,11 +194,11 @@ namespace DebugTool
             }
             else
             {
-                byte[] d2 = Encoding.ASCII.GetBytes("\r\n[frame recv:");
-                Commlog.LogRxData_Do(d2, d2.Length);
+                byte[] recv_head = Encoding.ASCII.GetBytes("\r\n[frame recv:");
+                Commlog.LogRxData_Do(recv_head, recv_head.Length);
                 Commlog.LogRxData_Do(byCmd, cmdLen);
-                byte[] d3 = Encoding.ASCII.GetBytes("]\r\n");
-                Commlog.LogRxData_Do(d3, d3.Length);
+                byte[] recv_tail = Encoding.ASCII.GetBytes("]\r\n");
+                Commlog.LogRxData_Do(recv_tail, recv_tail.Length);
             }
         }
         /// <summary>
@@ -285,7 +285,7 @@ namespace DebugTool
                 case CommProtocol.ProtolCmd.E_PROTOLCMD_USER_DEFINE:
                     {
                         mCurrProc.eWaitCmd = CommProtocol.ProtolWaitCmd.E_PROTOLRXCMD_GET_NULL;
-                        int m_len;
+                        int send_len;
 
                         if (mCurrProc.user_cmd == null)
                         {
@@ -295,12 +295,12 @@ namespace DebugTool
                             break;
                         }
                      
-                        m_len = mCurrProc.user_cmd.Length;
+                        send_len = mCurrProc.user_cmd.Length;
                         bufSend = mCurrProc.user_cmd;
 
                         if (cmd.user_proto_type == UserDefDataType.E_USER_DATA_PROTO_CROW)
                         {
-                            bufSend = proto.pack_frame(cmd.eCmd, bufSend, m_len);
+                            bufSend = proto.pack_frame(cmd.eCmd, bufSend, send_len);
                             if (bufSend == null)
                             {
                                 str = "****Packaging error\r\n";
@@ -311,17 +311,17 @@ namespace DebugTool
 
                             // This count is logged before the frame is built. It is not
                             // bufSend.Length.
-                            str = string.Format("****Send [custom CROWN data], bytes{0}", 5 + m_len);
-                            m_len = bufSend.Length;
+                            str = string.Format("****Send [custom CROWN data], bytes{0}", 5 + send_len);
+                            send_len = bufSend.Length;
                         }
                         else
                         {
-                            str = string.Format("****Send [custom NoProto data], bytes{0}", 5 + m_len);
+                            str = string.Format("****Send [custom NoProto data], bytes{0}", 5 + send_len);
                         }
                         
                         Commlog.LogReqStr_Do(str);
                         Commlog.LogReqStr_Do(BitConverter.ToString(bufSend));
-                        if (CommTaskSendData(ref t_SerialPort, bufSend, m_len))
+                        if (CommTaskSendData(ref t_SerialPort, bufSend, send_len))
                         {
                             mCurrProc.nReqTime = GetTimeTick_MS();
                             mCurrProc.bSended = true;
@@ -504,8 +504,6 @@ namespace DebugTool
                 data_list.AddRange(newdata.ToArray());
                 newdata.Clear();
             }
-            int read_len = 0;
-                read_len = data_list.Count;
                 data_idx = 0;
                 // data_idx is reset to 0 after each result that trims data_list, so the loop
                 // consumes data_list from its front.

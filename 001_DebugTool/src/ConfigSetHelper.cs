@@ -14,7 +14,7 @@ namespace DebugTool
     class ConfigSetHelper
     {
         const string KEY_PORT_PORT_NAME = "PORTNAME";
-        const string KEY_PORT_BUAD_NAME = "PORTBUAD";
+        const string KEY_PORT_BAUD_NAME = "PORTBUAD";
         const string KEY_PORT_PARI_NAME = "PORTPARITY";
         const string KEY_PORT_STOPBIT_NAME = "PORTSBT";
         const string KEY_PORT_DATABIT_NAME = "PORTDBT";
@@ -98,11 +98,11 @@ namespace DebugTool
         /// <summary>
         /// 保存最近复位的端口配置
         /// </summary>
-        public static void SetPortConfig(string name,int buad,int stopbit,int databit,int par)
+        public static void SetPortConfig(string name,int baud,int stopbit,int databit,int par)
         {
           var configFile = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
           UpdateAppSettings(configFile, KEY_PORT_PORT_NAME, name);
-          UpdateAppSettings(configFile, KEY_PORT_BUAD_NAME, buad.ToString());
+          UpdateAppSettings(configFile, KEY_PORT_BAUD_NAME, baud.ToString());
           UpdateAppSettings(configFile, KEY_PORT_STOPBIT_NAME, stopbit.ToString());
           UpdateAppSettings(configFile, KEY_PORT_DATABIT_NAME, databit.ToString());
           UpdateAppSettings(configFile, KEY_PORT_PARI_NAME, par.ToString());
@@ -251,7 +251,7 @@ namespace DebugTool
                 {
                     port.PortName = result;
                 }
-                result = appSettings[KEY_PORT_BUAD_NAME];
+                result = appSettings[KEY_PORT_BAUD_NAME];
                 if (result != null)
                 {
                     // A non-numeric value throws FormatException, which the catch below does not

@@ -139,7 +139,7 @@ namespace DebugTool
         }
         void UpdateSerialPortShow()
         {
-            string[] info_arry = SerialPortHelper.MulGetHardwareInfo();
+            string[] info_array = SerialPortHelper.MulGetHardwareInfo();
 
             mPortNameList.Clear();
             // The DataSource is cleared before the same list instance is refilled and bound again,
@@ -148,7 +148,7 @@ namespace DebugTool
             cmbPortList.DataSource = null;
             try
             {
-                foreach (string str in info_arry)
+                foreach (string str in info_array)
                 {
                     string str_id = SerialPortHelper.ParserPortName(str);
                     mPortNameList.Add(new ListPortNameItem(str_id, str));
@@ -247,7 +247,7 @@ namespace DebugTool
             Commlog.LogReqStr_Do("-->show new image");
             try
             {
-                string now_time = imgItem.file_name;
+                string image_file_name = imgItem.file_name;
                 // Both the fixed save_datas folder and the item's own folder are created on
                 // demand.
                 if (!System.IO.Directory.Exists("save_datas"))
@@ -260,12 +260,12 @@ namespace DebugTool
                     System.IO.Directory.CreateDirectory(this_path);
                 }
                 string file_name = this_path + Path.DirectorySeparatorChar;
-                file_name += now_time;
+                file_name += image_file_name;
 
                 // The file is always written as BMP, whatever extension file_name carries. Save
                 // and folder errors are logged, not thrown.
                 imgItem.bm.Save(file_name, System.Drawing.Imaging.ImageFormat.Bmp);
-                m_dlg_file_view.form_file_view_notiy_new_file(imgItem.file_path, imgItem.file_name);
+                m_dlg_file_view.form_file_view_notify_new_file(imgItem.file_path, imgItem.file_name);
             }
             catch
             {
@@ -348,7 +348,7 @@ namespace DebugTool
         }
 
 
-        private void checkBox1_CheckedChanged(object sender, EventArgs e)
+        private void Form1_Shown(object sender, EventArgs e)
         {
 
         }
@@ -426,9 +426,9 @@ namespace DebugTool
                     // reached, so nothing is queued.
                     for (int i = 0; i < strSrc.Length / 2; i++)
                     {
-                        Byte a1;
-                        a1 = Convert.ToByte(strSrc.Substring(i * 2, 2), 16);
-                        cmdCtx.Add(a1);
+                        Byte hex_byte;
+                        hex_byte = Convert.ToByte(strSrc.Substring(i * 2, 2), 16);
+                        cmdCtx.Add(hex_byte);
                     }
                     CommTask.add_tx_data(cmdCtx.ToArray(), 10, eprotoType);
                 }
@@ -572,9 +572,9 @@ namespace DebugTool
                     // digit is dropped, and any bad pair sends nothing.
                     for (int i = 0; i < strSrc.Length / 2; i++)
                     {
-                        Byte a1;
-                        a1 = Convert.ToByte(strSrc.Substring(i * 2, 2), 16);
-                        cmdCtx.Add(a1);
+                        Byte hex_byte;
+                        hex_byte = Convert.ToByte(strSrc.Substring(i * 2, 2), 16);
+                        cmdCtx.Add(hex_byte);
                     }
                     CommTask.add_tx_data(cmdCtx.ToArray(), 10, eUserProtoType);
                 }

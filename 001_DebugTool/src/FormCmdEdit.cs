@@ -83,7 +83,7 @@ namespace DebugTool
                 m_cmd.eCmdProtoType = CmdUserProtoType.E_CMD_PROTO_RAW;
             }
 
-            m_cmd.strCmd = richTextCmd.Text.ToString();
+            m_cmd.strCmd = richTextCmd.Text;
 
             this.DialogResult = DialogResult.OK;
             this.Close();

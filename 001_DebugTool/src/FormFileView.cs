@@ -167,13 +167,13 @@ namespace DebugTool
         }
 
         // 递归生成treeview节点
-        private void getSubNode(TreeNode PathName, bool isEnd)
+        private void getSubNode(TreeNode dir_node, bool isEnd)
         {
             TreeNode oSubNode;
-            // Fills the whole subtree under PathName: subfolders first, then only *.bmp files.
+            // Fills the whole subtree under dir_node: subfolders first, then only *.bmp files.
             // When isEnd is false nothing is added. An error such as a missing or unreadable
             // folder is swallowed, which leaves the node partly filled.
-            DirectoryInfo Pathdir = new DirectoryInfo(PathName.Name);
+            DirectoryInfo Pathdir = new DirectoryInfo(dir_node.Name);
 
             if (isEnd == false)
             {
@@ -188,7 +188,7 @@ namespace DebugTool
                 {
                     oSubNode = new TreeNode(DirSon.Name);
                     oSubNode.Name = DirSon.FullName;
-                    PathName.Nodes.Add(oSubNode);
+                    dir_node.Nodes.Add(oSubNode);
                     getSubNode(oSubNode, isEnd);
                 }
 
@@ -196,7 +196,7 @@ namespace DebugTool
                 {
                     oSubNode = new TreeNode(FileSon.Name);
                     oSubNode.Name = FileSon.FullName;
-                    PathName.Nodes.Add(oSubNode);
+                    dir_node.Nodes.Add(oSubNode);
                 }
             }
             catch
@@ -228,14 +228,14 @@ namespace DebugTool
         {
             TreeNode select_node;
 
-            DateTime outerTime = DateTime.Now;
+            DateTime now = DateTime.Now;
 
             // The "yyyy-MM-dd_HH-mm-ss_ffff" timestamp goes down to ten-thousandths of a second.
             // The folder takes only "yyyy-MM-dd_HH", so there is one folder per hour.
-            string file_name = outerTime.ToString("yyyy-MM-dd_HH-mm-ss_ffff");
+            string file_name = now.ToString("yyyy-MM-dd_HH-mm-ss_ffff");
             file_name += ".test.png"; 
 
-            string path = "save_datas" + Path.DirectorySeparatorChar + outerTime.ToString("yyyy-MM-dd_HH");
+            string path = "save_datas" + Path.DirectorySeparatorChar + now.ToString("yyyy-MM-dd_HH");
 
             // Writes 1280 * 720 = 921,600 zero bytes.
             save_raw(path, file_name, new byte[1280 * 720], 1280 * 720);
@@ -266,7 +266,7 @@ namespace DebugTool
                 Bitmap bitm = new Bitmap(fileDialog1.FileName);
 
                 // 转灰度
-                DecodeLib.DecodeOnlyY(bitmapHelper.ConverBitmapToOnlyY(bitm), bitm.Width, bitm.Height);
+                DecodeLib.DecodeOnlyY(bitmapHelper.ConvertBitmapToOnlyY(bitm), bitm.Width, bitm.Height);
 
                 item.bm = bitm;
 
@@ -410,7 +410,7 @@ namespace DebugTool
         /// Can be called from any thread. BeginInvoke queues the tree update on the UI thread and
         /// returns without waiting, but it needs this form's handle to exist.
         /// </summary>
-        public void form_file_view_notiy_new_file(string path, string file_name)
+        public void form_file_view_notify_new_file(string path, string file_name)
         {
             Action<string, string> action_add_file = on_action_add_new_file;
             this.BeginInvoke(action_add_file, path, file_name);
@@ -449,7 +449,7 @@ namespace DebugTool
 
                 // The luminance bytes are written as they are, with no header, so width and height
                 // are not stored in the .OLY file.
-                dat = bitmapHelper.ConverBitmapToOnlyY(bitm);
+                dat = bitmapHelper.ConvertBitmapToOnlyY(bitm);
                 bitm.Dispose();
 
                 SaveFileDialog dlg = new SaveFileDialog();

@@ -103,7 +103,7 @@ namespace DebugTool
         #endregion
 
         private System.Windows.Forms.PictureBox picboxShow;
-        private string titile;
+        private string m_title;
         private Bitmap bitmap;
         private System.Windows.Forms.Button btnPass;
         private System.Windows.Forms.Button btnFail;

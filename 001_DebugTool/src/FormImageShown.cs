@@ -18,10 +18,10 @@ namespace DebugTool
         /// </summary>
         public void set_shown_info(string title, Bitmap bm)
         {
-            titile = title;
+            m_title = title;
             bitmap = bm;
 
-            if (titile != null)
+            if (m_title != null)
             {
                 this.Text = title;
             }

@@ -25,7 +25,7 @@ namespace DebugTool
             {
                 // Subscribed as the pane is created, so data raised after Form1_Load is shown.
                 Commlog.LogRxData += new Delegate_LogRxData(onLogRxData);
-                Commlog.LogStrAdd += new Delegate_LogStrAddr(onLogStrAdd);
+                Commlog.LogStrAdd += new Delegate_LogStrAdd(onLogStrAdd);
             }
         }
 

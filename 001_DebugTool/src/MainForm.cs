@@ -30,8 +30,8 @@ namespace DebugTool
         static List<byte> logRxDatas = new List<byte>();
         static List<Imageitems> m_imageItems = new List<Imageitems>();
         static object data_locker = new object();
-        static Thread t = null;
-        public static event Delegate_LogStrAddr LogStrAdd;
+        static Thread log_thread = null;
+        public static event Delegate_LogStrAdd LogStrAdd;
         public static event Delegate_LogReqStr LogReqStr;
         public static event Delegate_LogRxData LogRxData;
         public static event Delegate_LogRxState LogRxState;
@@ -86,15 +86,15 @@ namespace DebugTool
         /// </summary>
         public static void NewImgGet_Do(DateTime dateTime, string file_path, string filename, Bitmap bm)
         {
-            Imageitems ii = new Imageitems();
-            ii.bm = bm;
-            ii.dateTime= dateTime;
-            ii.title = filename;
-            ii.file_path = file_path;
-            ii.file_name = filename + ".bmp";
+            Imageitems image_item = new Imageitems();
+            image_item.bm = bm;
+            image_item.dateTime= dateTime;
+            image_item.title = filename;
+            image_item.file_path = file_path;
+            image_item.file_name = filename + ".bmp";
             lock (data_locker)
             {
-                m_imageItems.Add(ii);
+                m_imageItems.Add(image_item);
             }
         }
 
@@ -209,10 +209,10 @@ namespace DebugTool
         public static void run()
         {
             // Only the first call starts the thread; later calls do nothing.
-            if (t == null)
+            if (log_thread == null)
             {
-                t = new Thread(task_main);
-                t.Start();
+                log_thread = new Thread(task_main);
+                log_thread.Start();
             }
         }
 

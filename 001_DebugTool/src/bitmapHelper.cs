@@ -13,12 +13,12 @@ namespace DebugTool
         /// Returns one luma byte per pixel in row-major order, so the array length is always width
         /// * height.
         /// </summary>
-        public static byte[] ConverBitmapToOnlyY(Bitmap bm)
+        public static byte[] ConvertBitmapToOnlyY(Bitmap bm)
         {
             int width = bm.Width;
             int height = bm.Height;
             Color currColor;
-            byte[] bys_img_rgb = new byte[width * height];
+            byte[] bys_img_y = new byte[width * height];
             for (int m = 0; m < height; m++)
             {
                 for (int n = 0; n < width; n++)
@@ -27,10 +27,10 @@ namespace DebugTool
                     currColor.ToArgb();  //转换32位模式
                     // BT.601 luma weights sum to 1.0, so the result stays within 0..255. White
                     // (255,255,255) gives 255 and pure red gives 76.
-                    bys_img_rgb[(m * width + n)] = (byte)(currColor.R * 0.299 + currColor.G * 0.587 + currColor.B * 0.114);
+                    bys_img_y[(m * width + n)] = (byte)(currColor.R * 0.299 + currColor.G * 0.587 + currColor.B * 0.114);
                 }
             }
-            return bys_img_rgb;
+            return bys_img_y;
 
         }
 
@@ -48,9 +48,9 @@ namespace DebugTool
                 for (int n = 0; n < width; n++)
                 {
                     byte bytTemp = by_img_data[(m * width + n)];
-                    B = (int)(bytTemp);
-                    G = (int)(bytTemp);
-                    R = (int)(bytTemp);
+                    B = bytTemp;
+                    G = bytTemp;
+                    R = bytTemp;
                     // A byte is already within 0..255, so these clamps never change the value
                     // here.
                     if (R < 0)
@@ -105,13 +105,13 @@ namespace DebugTool
                     // Both pixels of a pair therefore share one Cb and one Cr.
                     if ((n % 2) == 0)
                     {
-                        Cb = (int)by_img_data[(m * width * 2 + n * 2 + 1)];
-                        Cr = (int)by_img_data[(m * width * 2 + n * 2 + 3)];
+                        Cb = by_img_data[(m * width * 2 + n * 2 + 1)];
+                        Cr = by_img_data[(m * width * 2 + n * 2 + 3)];
                     }
                     else
                     {
-                        Cb = (int)by_img_data[(m * width * 2 + n * 2 - 1)];
-                        Cr = (int)by_img_data[(m * width * 2 + n * 2 + 1)];
+                        Cb = by_img_data[(m * width * 2 + n * 2 - 1)];
+                        Cr = by_img_data[(m * width * 2 + n * 2 + 1)];
 
                     }
                     // These are full-range YCbCr to RGB factors. For example, Y=100, Cb=128,

@@ -53,12 +53,7 @@ namespace DebugTool
                     // Pixels are row-major with no padding, so row 1, col 0 is byte 640; fewer
                     // than 307200 bytes throws here.
                     byte gray_value = by_img_data[row * 640 + col]; // 灰度值
-                    int red = gray_value;
-
-                    int green = gray_value;
-                    int blue = gray_value;
-                    
-                    Color co = Color.FromArgb(gray_value, red, green);
+                    Color co = Color.FromArgb(gray_value, gray_value, gray_value);
 
                     bitmap_img.SetPixel(col, row, co);
                 }
@@ -80,12 +75,12 @@ namespace DebugTool
                 int index_flag_e = -1;
 
                 // 字节流的读取
-                FileStream FileStream_module = new FileStream(str_path, FileMode.Open);
-                int file_len = (int)FileStream_module.Length;
+                FileStream file_stream = new FileStream(str_path, FileMode.Open);
+                int file_len = (int)file_stream.Length;
                 byte[] by_total = new byte[file_len];
 
-                FileStream_module.Read(by_total, 0, file_len);
-                FileStream_module.Close();
+                file_stream.Read(by_total, 0, file_len);
+                file_stream.Close();
 
                 // 1. 查找>字符 和 < 字符
                 for (i = 0; i < file_len; i++)
@@ -115,14 +110,14 @@ namespace DebugTool
                     int img_flag_len = index_flag_e - index_flag_b;
 
                     // The flag text runs from '>' up to but not including '<'.
-                    byte[] by_img_flag = (byte[])(by_total.Skip(index_flag_b).Take(img_flag_len)).ToArray();
+                    byte[] by_img_flag = by_total.Skip(index_flag_b).Take(img_flag_len).ToArray();
                     String str_img_flag = Encoding.ASCII.GetString(by_img_flag);
                     Console.WriteLine(str_img_flag);
 
                     img_data_len = parser_img_data_len(str_img_flag);
                     // Pixel bytes start right after '<'; Take returns fewer bytes if the file ends
                     // early.
-                    return parser_img_onlyY_to_bitmap((byte[])(by_total.Skip(index_flag_e + 1).Take(img_data_len)).ToArray());
+                    return parser_img_onlyY_to_bitmap(by_total.Skip(index_flag_e + 1).Take(img_data_len).ToArray());
 
                 }
  
