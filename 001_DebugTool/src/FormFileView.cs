@@ -167,15 +167,15 @@ namespace DebugTool
         }
 
         // 递归生成treeview节点
-        private void getSubNode(TreeNode dir_node, bool isEnd)
+        private void getSubNode(TreeNode dir_node, bool b_fill)
         {
             TreeNode oSubNode;
             // Fills the whole subtree under dir_node: subfolders first, then only *.bmp files.
-            // When isEnd is false nothing is added. An error such as a missing or unreadable
+            // When b_fill is false nothing is added. An error such as a missing or unreadable
             // folder is swallowed, which leaves the node partly filled.
             DirectoryInfo Pathdir = new DirectoryInfo(dir_node.Name);
 
-            if (isEnd == false)
+            if (b_fill == false)
             {
                 return;
             }
@@ -189,7 +189,7 @@ namespace DebugTool
                     oSubNode = new TreeNode(DirSon.Name);
                     oSubNode.Name = DirSon.FullName;
                     dir_node.Nodes.Add(oSubNode);
-                    getSubNode(oSubNode, isEnd);
+                    getSubNode(oSubNode, b_fill);
                 }
 
                 foreach (FileInfo FileSon in Files)
